@@ -1,0 +1,168 @@
+using System.Net;
+using DorsaBex.Contracts.Common;
+using DorsaBex.Contracts.Features.RefuseProductManagement.GetRefuseTypeOptions.V1;
+using DorsaBex.Contracts.Features.RefuseProductManagement.IndexRefuseTypes.V1;
+using MudBlazor;
+using Calrobex.Contracts.Data;
+using Calrobex.Data.Repositories.Models;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using System.Net.Http.Json;
+using System.Text.Encodings.Web;
+
+namespace DorsaBex.UI.Pages.RefuseProducts;
+
+[Authorize]
+[Authorize(Roles = "System Admin")]
+public partial class RefuseTypes
+{
+    [Inject]
+    private IDialogService DialogService { get; set; } = null!;
+    
+    readonly List<string> _fileNames = new();
+
+    [Inject]
+    public required IHttpClientFactory HttpClientFactory { get; set; }
+    private HttpClient _http { get; set; } = null!;
+    
+    [Inject]
+    public required ISnackbar Snackbar { get; set; }
+
+    List<BreadcrumbItem> _breadcrumbs = new()
+    {
+        new BreadcrumbItem("Home", href: "/"),
+        new BreadcrumbItem("Refuse types", href: "", disabled: true)
+    };
+
+    /// <summary>
+    /// Each cell is tagged with its column name and the row's DomainId.
+    /// </summary>
+    public Dictionary<string, object> GetRefuseTypeRowAttributes(RefuseTypeListItem context, string name)
+    {
+        return new Dictionary<string, object>()
+        {
+            { "data-name", name },
+            { "data-guid", context.DomainId }
+        };
+    }
+
+    MudTable<RefuseTypeListItem> _table = null!;
+    IEnumerable<RefuseTypeListItem> _pagedData = new List<RefuseTypeListItem>();
+    int _totalItems;
+    string _searchString = string.Empty;
+    bool _search;
+
+    IList<CategoryIconListItem> icons = new List<CategoryIconListItem>();
+    IList<EuropeanWasteCatalogueCodeListItem> productCodes = new List<EuropeanWasteCatalogueCodeListItem>();
+
+    private async Task<TableData<RefuseTypeListItem>> ServerReload(TableState state)
+    {
+        // MudTable pages are zero-based and the API pages are one-based, so state.Page 0 sends 1
+        // and state.Page 2 sends 3.
+        var page = state.Page > 0 ? 1 + state.Page : 1;
+        // A non-positive page size falls back to 10 rows.
+        var sizeOfPage = state.PageSize > 0 ? state.PageSize : 10;
+        var sortingField = state.SortLabel ?? "";
+        Direction direction = state.SortDirection;
+
+        var postObject = new IndexRefuseTypesRequest
+        {
+            Pagination = new PaginationModel(page, sizeOfPage),
+            OrderBy = new OrderByModel(sortingField, direction, "Id"),
+            OrSearch = _search,
+            Status = "Active"
+        };
+
+        try
+        {
+            var request = await _http.PostAsJsonAsync("api/v1/refuseproductmanagement/indexrefusetypes", postObject);
+
+            var response = await request.Content.ReadFromJsonAsync<IndexRefuseTypesResponse>();
+            if (response is null || !response.IsSuccess)
+            {
+                // A null or unsuccessful response is sent to the catch block, so it gets the same
+                // empty table and error message as a failed request.
+                throw new Exception();
+            }
+
+            _totalItems = response.Data.TotalMatches;
+            _pagedData = response.Data.ReturnedItems;
+        }
+        catch
+        {
+            // The count and rows are reset so an earlier page is not shown after a failure.
+            _totalItems = 0;
+            _pagedData = new List<RefuseTypeListItem>();
+            Snackbar.Add("Oops, something went wrong", Severity.Error);
+        }
+
+        return new TableData<RefuseTypeListItem>()
+        {
+            TotalItems = _totalItems,
+            Items = _pagedData
+        };
+    }
+
+    void OnSearch(string searchString)
+    {
+        var minSearchLength = 2;
+
+        searchString = searchString.Trim();
+        searchString = WebUtility.HtmlEncode(searchString);
+
+        // The check runs after trimming and HTML-encoding, and encoding can make the text longer.
+        // For example, "&" becomes "&amp;" (5 characters), so the length limit applies to the
+        // encoded text. A search needs more than 2 characters.
+        if (searchString.Length > minSearchLength && !string.IsNullOrWhiteSpace(searchString))
+        {
+            _search = true;
+            _searchString = searchString;
+
+            _table.ReloadServerData();
+        }
+
+        // The search is cleared only when one was active and the input becomes empty or exactly 2
+        // characters long. A 1-character input keeps the earlier search.
+        if (_searchString.Length > minSearchLength && (searchString == "" || searchString.Length == minSearchLength))
+        {
+            _search = false;
+            _searchString = string.Empty;
+
+            _table.ReloadServerData();
+        }
+    }
+
+    protected override async Task OnInitializedAsync()
+    {
+        // The client must be created before GetOptions and the table's server loads use _http.
+        _http = HttpClientFactory.CreateClient("AdminPortalBFF");
+        await GetOptions();
+    }
+    public async Task GetOptions()
+    {
+        var postRequest = await _http.GetAsync("api/v1/refuseproductmanagement/getrefusetypeoptions");
+        var response = await postRequest.Content.ReadFromJsonAsync<ResultModel<RefuseTypeOptionsModel>>();
+        if (response is not null && response.IsSuccess) 
+        {
+            if (response.Data.Icons is not null)
+            {
+                icons = response.Data.Icons;
+            }
+            if (response.Data.Codes is not null)
+            {
+                productCodes = response.Data.Codes;
+            }
+        }
+        else
+        {
+            Snackbar.Add("Something went wrong.", Severity.Error);
+        }
+        // This re-renders the page so that each row's edit component gets the loaded icons and
+        // codes.
+        StateHasChanged();
+    }
+    void ReloadTable()
+    {
+        _table.ReloadServerData();
+    }
+}

@@ -1,9 +1,6 @@
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.Brokerage.GetBrokerage.V1;
 using DorsaBex.Contracts.Features.Brokerage.UpdateBrokerage.V1;
-using DorsaBex.UI.Services.Http;
-using DorsaBex.UI.Services.Security;
-using DorsaBex.UI.Services.UIState;
 using Calrobex.DomainTypes;
 using Calrobex.UI.Components;
 using Microsoft.AspNetCore.Authorization;
@@ -196,6 +193,7 @@ public partial class DrawerEditBrokerage : ComponentBase
         // Set first so the button shows the spinner and Cancel stays disabled while the request
         // runs.
         _saving = true;
+        await _form.Validate();
 
         if (_form.IsValid)
         {

@@ -1,6 +1,5 @@
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.Brokers.CreateBrokerageUser.V1;
-using DorsaBex.Contracts.Features.Brokers.GetBrokerageUsersPagedList.V1;
 using DorsaBex.Contracts.Features.Brokers.HasOtherKeyContacts.V1;
 using Calrobex.DomainTypes;
 using Microsoft.AspNetCore.Authorization;

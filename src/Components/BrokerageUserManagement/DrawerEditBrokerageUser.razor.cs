@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using Calrobex.DomainTypes;
 using Calrobex.Contracts;
-using Calrobex.DomainTypes.Extensions;
 using DorsaBex.Contracts.Features.Brokers.HasOtherKeyContacts.V1;
 
 

@@ -239,7 +239,7 @@ public class EditRefuseType : ComponentBase
         // outside a MudDrawer. In that case closing is skipped.
         if (_drawer is not null)
         {
-            _drawer.Open = false;
+            await _drawer.OpenChanged.InvokeAsync(false);
         }
     }
 
@@ -271,7 +271,7 @@ public class EditRefuseType : ComponentBase
 
         if (_drawer is not null)
         {
-            _drawer.Open = false;
+            await _drawer.OpenChanged.InvokeAsync(false);
         }
     }
 

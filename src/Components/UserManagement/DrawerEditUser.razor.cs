@@ -136,9 +136,6 @@ public class DrawerEditUser : ComponentBase
 
                 content.OpenComponent<MudForm>(36);
                 content.AddComponentParameter(37, "Model", _model);
-                // Validate is called on the current form instance on every render, and its
-                // returned task is what gets passed in.
-                content.AddComponentParameter(38, "Validation", _form.Validate());
                 content.AddComponentParameter(39, "ValidationDelay", 0);
                 content.AddAttribute(40, "ChildContent", (RenderFragment)(form =>
                 {
@@ -372,6 +369,7 @@ public class DrawerEditUser : ComponentBase
     private async Task SubmitEditUser()
     {
         _saving = true;
+        await _form.Validate();
 
         // When the form is invalid nothing is sent, and only the saving flag is cleared.
         if (_form.IsValid)

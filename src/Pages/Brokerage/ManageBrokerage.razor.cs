@@ -89,7 +89,7 @@ public partial class ManageBrokerage
                         NameContains = _searchString,
                         EmailAddressContains = _searchString
                     }))
-                .Content.ReadFromJsonAsync<Calrobex.Contracts.Endpoints.ResultModel<Calrobex.Contracts.Data.IndexReturnDTO<GetAllBrokeragesResponse>>>();
+                .Content.ReadFromJsonAsync<DorsaBex.Contracts.Common.ResultModel<DorsaBex.Contracts.Shared.IndexReturnModel<GetAllBrokeragesResponse>>>();
 
             _totalItems = result.Data.TotalMatches;
             _pagedData = result?.Data.ReturnedItems ?? new List<GetAllBrokeragesResponse>();

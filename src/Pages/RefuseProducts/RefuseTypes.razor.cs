@@ -63,7 +63,7 @@ public partial class RefuseTypes
         // A non-positive page size falls back to 10 rows.
         var sizeOfPage = state.PageSize > 0 ? state.PageSize : 10;
         var sortingField = state.SortLabel ?? "";
-        Direction direction = state.SortDirection;
+        var direction = (Calrobex.Data.Repositories.Models.Direction)state.SortDirection;
 
         var postObject = new IndexRefuseTypesRequest
         {

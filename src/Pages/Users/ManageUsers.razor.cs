@@ -44,7 +44,7 @@ namespace DorsaBex.UI.Pages.Users
                 var sortLabel = state.SortLabel ?? "";
                 // This cast relies on SortDirection and Direction having matching underlying
                 // values; the Id column is passed as the secondary sort.
-                var direction = (Direction)state.SortDirection;
+                var direction = (Calrobex.Data.Repositories.Models.Direction)state.SortDirection;
 
                 using var client = HttpClientFactory.CreateClient("AdminPortalBFF");
 

@@ -1,4 +1,4 @@
-using Everflow.DomainTypes;
+using Calrobex.DomainTypes;
 using System;
 // ReSharper disable All
 

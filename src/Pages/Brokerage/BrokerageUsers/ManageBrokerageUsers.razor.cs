@@ -90,7 +90,7 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
 
             builder.OpenComponent<MudTable<GetAllBrokerageUsersResponse>>(14);
             builder.AddComponentParameter(15, "id", "tblBrokerageUserManagement");
-            builder.AddComponentParameter(16, "ServerData", new Func<TableState, Task<TableData<GetAllBrokerageUsersResponse>>>(ServerReload));
+            builder.AddComponentParameter(16, "ServerData", new Func<TableState, CancellationToken, Task<TableData<GetAllBrokerageUsersResponse>>>((state, _) => ServerReload(state)));
             builder.AddComponentParameter(17, "Hover", true);
             builder.AddComponentParameter(18, "Dense", false);
             builder.AddComponentParameter(19, "Striped", true);
@@ -266,7 +266,7 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
                 cellBuilder.OpenElement(105, "span");
                 if (brokerageUser.IsKeyContact)
                 {
-                    cellBuilder.OpenComponent<MudChip>(106);
+                    cellBuilder.OpenComponent<MudChip<string>>(106);
                     cellBuilder.AddComponentParameter(107, "T", "string");
                     cellBuilder.AddComponentParameter(108, "id", "lblKeyContact");
                     cellBuilder.AddComponentParameter(109, "Class", "mb-2");

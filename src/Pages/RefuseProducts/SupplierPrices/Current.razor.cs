@@ -86,7 +86,7 @@ public class Current : ComponentBase
         builder.AddAttribute(19, "id", "tblSupplierPrices");
         // MudTable calls ServerReload for every page, size and sort change, and whenever
         // ReloadServerData is called.
-        builder.AddAttribute(20, "ServerData", new Func<TableState, Task<TableData<CurrentRateCardListItem>>>(ServerReload));
+        builder.AddAttribute(20, "ServerData", new Func<TableState, CancellationToken, Task<TableData<CurrentRateCardListItem>>>((state, _) => ServerReload(state)));
         builder.AddAttribute(21, "Hover", true);
         builder.AddAttribute(22, "Dense", false);
         builder.AddAttribute(23, "Striped", true);
@@ -286,10 +286,6 @@ public class Current : ComponentBase
         builder.CloseComponent();
 
         builder.CloseElement();
-
-        // This defines the global downloadRateCardFile used by DownloadRateCard through JS
-        // interop. It clicks a hidden anchor with a download attribute and then removes it.
-        builder.AddMarkupContent(166, "<script>\r\n    window.downloadRateCardFile = function (url, fileName) {\r\n        var a = document.createElement('a');\r\n        a.href = url;\r\n        a.setAttribute('download', fileName);\r\n        a.style.display = 'none';\r\n        document.body.appendChild(a);\r\n        a.click();\r\n        document.body.removeChild(a);\r\n    }\r\n</script>");
     }
 
     /// <summary>
@@ -329,7 +325,7 @@ public class Current : ComponentBase
         var sortLabel = state.SortLabel ?? "";
         // This cast works only while Direction and MudBlazor's SortDirection keep the same numeric
         // values for none, ascending and descending.
-        var direction = (Direction)state.SortDirection;
+        var direction = (Calrobex.Data.Repositories.Models.Direction)state.SortDirection;
         var request = new CurrentRateCardsRequest
         {
             OrSearch = _search
@@ -502,8 +498,8 @@ public class Current : ComponentBase
 
             if (result.IsSuccess)
             {
-                // result.Data is passed as the link href to the script function added at the end
-                // of the render tree. That function must already be on the page before the call.
+                // result.Data is passed as the link href to the page's downloadRateCardFile
+                // script (wwwroot/index.html).
                 await JSRuntime.InvokeVoidAsync("downloadRateCardFile", result.Data, context.SubmittedRateCardFileName);
             }
             else

@@ -1,7 +1,5 @@
 using DorsaBex.Contracts.Common;
-using DorsaBex.Contracts.Features.FacilityManagement.V1;
 using DorsaBex.Contracts.Features.RefuseProductManagement.HistoryRateCards.V1;
-using DorsaBex.UI.Components.Dialogs;
 using DorsaBex.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -71,7 +69,7 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
                 __builder2.AddMarkupContent(15, "\r\n\r\n            ");
                 // The table loads its rows through ServerReload, which runs on every page, sort or
                 // page-size change. Search reloads go through _table instead.
-                global::__Blazor.DorsaBex.UI.Pages.RefuseProducts.SupplierPrices.History.TypeInference.CreateMudTable_0(__builder2, 16, 17, "tblSupplierPrices", 18, ServerReload, 19, true, 20, false, 21, true, 22, false, 23, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                global::__Blazor.DorsaBex.UI.Pages.RefuseProducts.SupplierPrices.History.TypeInference.CreateMudTable_0(__builder2, 16, 17, "tblSupplierPrices", 18, (state, _) => ServerReload(state), 19, true, 20, false, 21, true, 22, false, 23, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<global::MudBlazor.MudTextField<string>>(24);
                     __builder3.AddComponentParameter(25, "id", "txtSearchPricesHistory");
@@ -259,11 +257,6 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
             ));
             __builder.CloseComponent();
             __builder.CloseElement();
-            __builder.AddMarkupContent(123, "\r\n\r\n");
-            // Defines the global function that DownloadRateCard calls through JS interop. The name
-            // and the (url, fileName) order must match that call. It clicks a hidden anchor with a
-            // download attribute, then removes the anchor.
-            __builder.AddMarkupContent(124, "<script>\r\n    window.downloadRateCardFile = function (url, fileName) {\r\n        var a = document.createElement(\'a\');\r\n        a.href = url;\r\n        a.setAttribute(\'download\', fileName);\r\n        a.style.display = \'none\';\r\n        document.body.appendChild(a);\r\n        a.click();\r\n        document.body.removeChild(a);\r\n    }\r\n</script>");
         }
 
         [Inject] private IJSRuntime JSRuntime { get; set; }
@@ -305,7 +298,7 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
             // With no sort chosen, an empty label is sent, and "Id" is passed to OrderByModel as
             // the fallback column.
             string sortLabel = tableState.SortLabel ?? string.Empty;
-            Direction direction = tableState.SortDirection;
+            var direction = (Calrobex.Data.Repositories.Models.Direction)tableState.SortDirection;
 
             var queryObject = new HistoryRateCardsRequest
             {

@@ -1,0 +1,69 @@
+// Stand-in for the AdminPortalBFF's data: an in-memory store, seeded at start from seed.json.
+using System.Text.Json;
+using DorsaBex.Contracts.Shared;
+
+namespace DorsaBex.Stubs;
+
+public abstract class Entity
+{
+    public int Id { get; set; }
+}
+
+public class BusinessRole : Entity
+{
+    public Guid BusinessRoleKey { get; set; }
+    public string Name { get; set; } = "";
+    public string Type { get; set; } = "";
+}
+
+public class SystemUser : Entity
+{
+    public Guid SystemUserKey { get; set; }
+    public string Name { get; set; } = "";
+    public string EmailAddress { get; set; } = "";
+    public bool Active { get; set; } = true;
+    public List<Guid> BusinessRoleKeys { get; set; } = [];
+}
+
+public class Store
+{
+    public List<BusinessRole> BusinessRoles { get; set; } = [];
+    public List<SystemUser> SystemUsers { get; set; } = [];
+
+    public static Store Load(string seedPath)
+    {
+        var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), JsonSerializerOptions.Web)!;
+        Number(store.BusinessRoles);
+        Number(store.SystemUsers);
+        return store;
+    }
+
+    private static void Number<T>(List<T> rows) where T : Entity
+    {
+        for (var index = 0; index < rows.Count; index++)
+        {
+            rows[index].Id = index + 1;
+        }
+    }
+
+    public static T Add<T>(List<T> rows, T row) where T : Entity
+    {
+        row.Id = rows.Count + 1;
+        rows.Add(row);
+        return row;
+    }
+
+    public SystemUser? FindUser(Guid systemUserKey) => SystemUsers.FirstOrDefault(user => user.SystemUserKey == systemUserKey);
+
+    public List<string> RoleNames(SystemUser user) =>
+        BusinessRoles.Where(role => user.BusinessRoleKeys.Contains(role.BusinessRoleKey)).Select(role => role.Name).ToList();
+
+    public SystemUserListItemModel ToListItem(SystemUser user) => new()
+    {
+        SystemUserKey = user.SystemUserKey,
+        Name = user.Name,
+        EmailAddress = user.EmailAddress,
+        Active = user.Active,
+        Roles = RoleNames(user)
+    };
+}

@@ -34,8 +34,8 @@ public static class StandIn
 
     public static IResult Success<T>(T data) => Results.Ok(new ResultModel<T> { IsSuccess = true, Data = data });
 
-    public static IResult Refusal(int statusCode, string reason, string? message = null) =>
-        Results.Json(new ResultModel<string> { IsSuccess = false, Message = message, Errors = [reason] }, statusCode: statusCode);
+    public static IResult Refusal(int statusCode, List<string> reasons, string? message = null) =>
+        Results.Json(new ResultModel<string> { IsSuccess = false, Message = message, Errors = reasons }, statusCode: statusCode);
 
     /// <summary>
     /// With orSearch, a row matches when any filter's text is in its value; otherwise every filter

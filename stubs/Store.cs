@@ -1,5 +1,6 @@
 // Stand-in for the AdminPortalBFF's data: an in-memory store, seeded at start from seed.json.
 using System.Text.Json;
+using Calrobex.DomainTypes;
 using DorsaBex.Contracts.Shared;
 
 namespace DorsaBex.Stubs;
@@ -25,16 +26,42 @@ public class SystemUser : Entity
     public List<Guid> BusinessRoleKeys { get; set; } = [];
 }
 
+public class Brokerage : Entity
+{
+    public Guid DomainId { get; set; }
+    public string Name { get; set; } = "";
+    public Address Address { get; set; } = new();
+    public string EmailAddress { get; set; } = "";
+    public string TelephoneNumber { get; set; } = "";
+    public bool IsActive { get; set; } = true;
+}
+
+public class Broker : Entity
+{
+    public Guid DomainId { get; set; }
+    public Guid BrokerageDomainId { get; set; }
+    public Name Name { get; set; } = new();
+    public string EmailAddress { get; set; } = "";
+    public string TelephoneNumber { get; set; } = "";
+    public bool IsKeyContact { get; set; }
+    public bool IsActive { get; set; } = true;
+    public Guid? SystemUserKey { get; set; }
+}
+
 public class Store
 {
     public List<BusinessRole> BusinessRoles { get; set; } = [];
     public List<SystemUser> SystemUsers { get; set; } = [];
+    public List<Brokerage> Brokerages { get; set; } = [];
+    public List<Broker> Brokers { get; set; } = [];
 
     public static Store Load(string seedPath)
     {
         var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), JsonSerializerOptions.Web)!;
         Number(store.BusinessRoles);
         Number(store.SystemUsers);
+        Number(store.Brokerages);
+        Number(store.Brokers);
         return store;
     }
 
@@ -54,6 +81,8 @@ public class Store
     }
 
     public SystemUser? FindUser(Guid systemUserKey) => SystemUsers.FirstOrDefault(user => user.SystemUserKey == systemUserKey);
+
+    public Brokerage? FindBrokerage(Guid domainId) => Brokerages.FirstOrDefault(brokerage => brokerage.DomainId == domainId);
 
     public List<string> RoleNames(SystemUser user) =>
         BusinessRoles.Where(role => user.BusinessRoleKeys.Contains(role.BusinessRoleKey)).Select(role => role.Name).ToList();

@@ -61,6 +61,16 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
     protected void SignIn((string Name, Guid Key, string[] Roles) user) =>
         Auth.SetAuthorized(user.Name).SetRoles(user.Roles).SetClaims(new Claim("systemUserKey", user.Key.ToString()));
 
+    protected Brokerage AddBrokerage(string name, bool isActive = true) => Store.Add(Store.Brokerages, new Brokerage
+    {
+        DomainId = Guid.NewGuid(),
+        Name = name,
+        EmailAddress = $"{name.Replace(" ", "").ToLowerInvariant()}@brokers.example",
+        TelephoneNumber = "0113 496 0000",
+        Address = new Calrobex.DomainTypes.Address { AddressLine1 = "1 High Street", PostTown = "Leeds", Postcode = new() { PostcodeValue = "LS1 1AA" } },
+        IsActive = isActive
+    });
+
     /// <summary>
     /// Opens the app at an address, as the browser does: App routes it into MainLayout.
     /// </summary>

@@ -31,6 +31,7 @@ public static class StandIn
         SignInEndpoints.Map(app);
         UserEndpoints.Map(app);
         BrokerageEndpoints.Map(app);
+        BrokerEndpoints.Map(app);
     }
 
     public static IResult Success<T>(T data) => Results.Ok(new ResultModel<T> { IsSuccess = true, Data = data });

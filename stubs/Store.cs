@@ -84,6 +84,8 @@ public class Store
 
     public Brokerage? FindBrokerage(Guid domainId) => Brokerages.FirstOrDefault(brokerage => brokerage.DomainId == domainId);
 
+    public Broker? FindBroker(Guid domainId) => Brokers.FirstOrDefault(broker => broker.DomainId == domainId);
+
     public List<string> RoleNames(SystemUser user) =>
         BusinessRoles.Where(role => user.BusinessRoleKeys.Contains(role.BusinessRoleKey)).Select(role => role.Name).ToList();
 

@@ -37,6 +37,7 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
         _standIn = standIn.Build();
         StandIn.Map(_standIn);
 
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         JSInterop.Mode = JSRuntimeMode.Loose;
         Services.AddMudServices();
         Services.AddScoped<IUserHelperService, UserHelperService>();

@@ -156,7 +156,7 @@ public class BrokerageTests : AppTestContext
 
         app.WaitForElement($"#btnViewBrokerageUsers-{brokerage.DomainId}").Click();
 
-        Assert.Equal($"http://localhost/brokerage/managebrokerageUsers/{brokerage.DomainId}", Navigation.Uri);
+        app.WaitForAssertion(() => Assert.Equal($"http://localhost/brokerage/managebrokerageUsers/{brokerage.DomainId}", Navigation.Uri));
         app.WaitForElement("#tblBrokerageUserManagement");
     }
 }

@@ -26,10 +26,10 @@ public class ShellTests : AppTestContext
 
         app.Find("#ddlNavbarProfileMenu button").Click();
         Assert.Contains("Sam Admin", app.Find("#ddlNavbarProfileMenu").TextContent);
-        Assert.Equal("/users/my-profile", app.Find("#lnkProfileMyProfile").GetAttribute("href"));
+        Assert.Equal("/users/my-profile", app.WaitForElement("#lnkProfileMyProfile").GetAttribute("href"));
 
         app.Find("#lnkProfileLogout").Click();
-        Assert.Equal("http://localhost/authentication/logout", Navigation.Uri);
+        app.WaitForAssertion(() => Assert.Equal("http://localhost/authentication/logout", Navigation.Uri));
     }
 
     [Fact]
@@ -60,7 +60,7 @@ public class ShellTests : AppTestContext
         var drawer = app.FindComponent<MudDrawer>();
         var wasOpen = drawer.Instance.Open;
         app.Find("#btnShowHideSidePanel").Click();
-        Assert.Equal(!wasOpen, drawer.Instance.Open);
+        app.WaitForAssertion(() => Assert.Equal(!wasOpen, drawer.Instance.Open));
     }
 
     [Fact]

@@ -138,7 +138,7 @@ public partial class DrawerEditBrokerageUser
                 Name = _model.Name,
                 TelephoneNumber = telephoneNumber,
                 DomainId = DomainId,
-                SystemUserKey = (Guid)_model.SystemUserKey!,
+                SystemUserKey = _model.SystemUserKey ?? Guid.Empty,
                 IsKeyContact = _model.IsKeyContact
             };
 

@@ -32,6 +32,7 @@ public static class StandIn
         UserEndpoints.Map(app);
         BrokerageEndpoints.Map(app);
         BrokerEndpoints.Map(app);
+        RateCardEndpoints.Map(app);
     }
 
     public static IResult Success<T>(T data) => Results.Ok(new ResultModel<T> { IsSuccess = true, Data = data });

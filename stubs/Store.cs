@@ -48,12 +48,29 @@ public class Broker : Entity
     public Guid? SystemUserKey { get; set; }
 }
 
+public class RateCard : Entity
+{
+    public Guid DomainId { get; set; }
+    public string SupplierName { get; set; } = "";
+    public string SubmittedRateCardFileName { get; set; } = "";
+    public byte[] Content { get; set; } = [];
+    public DateTime EffectiveFrom { get; set; }
+    /// <summary>
+    /// Set when a newer card of the same supplier supersedes this one, which moves it to history.
+    /// </summary>
+    public DateTime? EffectiveTo { get; set; }
+    public string RateCardStatus { get; set; } = "Active";
+    public DateTime ModifiedOn { get; set; }
+    public string ModifiedByName { get; set; } = "";
+}
+
 public class Store
 {
     public List<BusinessRole> BusinessRoles { get; set; } = [];
     public List<SystemUser> SystemUsers { get; set; } = [];
     public List<Brokerage> Brokerages { get; set; } = [];
     public List<Broker> Brokers { get; set; } = [];
+    public List<RateCard> RateCards { get; set; } = [];
 
     public static Store Load(string seedPath)
     {
@@ -62,6 +79,7 @@ public class Store
         Number(store.SystemUsers);
         Number(store.Brokerages);
         Number(store.Brokers);
+        Number(store.RateCards);
         return store;
     }
 

@@ -27,6 +27,7 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
     private readonly WebApplication _standIn;
     protected BunitAuthorizationContext Auth { get; }
     protected Store Store => _standIn.Services.GetRequiredService<Store>();
+    protected HttpClient StandInClient => _standIn.GetTestClient();
     protected NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 
     protected AppTestContext(HttpMessageHandler? apiHandler = null)

@@ -31,7 +31,7 @@ public partial class DrawerUploadRateCard
     [Parameter]
     public Anchor AnchorDrawer { get; set; }
 
-    public MudFileUpload<IBrowserFile> FileUpload { get; set; }
+    public MudFileUpload<IReadOnlyList<IBrowserFile>> FileUpload { get; set; }
 
     private bool _openFileUpload = false;
     private bool _submitting = false;
@@ -91,7 +91,7 @@ public partial class DrawerUploadRateCard
     {
         _fileNames.Clear();
         _selectedFiles.Clear();
-        FileUpload = new MudFileUpload<IBrowserFile>();
+        _ = FileUpload?.ClearAsync();
         ClearDragClass();
     }
 

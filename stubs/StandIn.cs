@@ -33,6 +33,7 @@ public static class StandIn
         BrokerageEndpoints.Map(app);
         BrokerEndpoints.Map(app);
         RateCardEndpoints.Map(app);
+        RefuseTypeEndpoints.Map(app);
     }
 
     public static IResult Success<T>(T data) => Results.Ok(new ResultModel<T> { IsSuccess = true, Data = data });

@@ -1,6 +1,7 @@
 // Stand-in for the AdminPortalBFF's data: an in-memory store, seeded at start from seed.json.
 using System.Text.Json;
 using Calrobex.DomainTypes;
+using DorsaBex.Contracts.Features.RefuseProductManagement.GetRefuseTypeOptions.V1;
 using DorsaBex.Contracts.Shared;
 
 namespace DorsaBex.Stubs;
@@ -64,6 +65,18 @@ public class RateCard : Entity
     public string ModifiedByName { get; set; } = "";
 }
 
+public class RefuseType : Entity
+{
+    public Guid DomainId { get; set; }
+    public string ProductTitle { get; set; } = "";
+    public string ProductDescription { get; set; } = "";
+    public Guid? CategoryIconDomainId { get; set; }
+    public Guid? EuropeanWasteCatalogueCodeDomainId { get; set; }
+    public string Status { get; set; } = "Active";
+    public DateTime ModifiedOn { get; set; }
+    public string ModifiedByName { get; set; } = "";
+}
+
 public class Store
 {
     public List<BusinessRole> BusinessRoles { get; set; } = [];
@@ -71,6 +84,9 @@ public class Store
     public List<Brokerage> Brokerages { get; set; } = [];
     public List<Broker> Brokers { get; set; } = [];
     public List<RateCard> RateCards { get; set; } = [];
+    public List<CategoryIconListItem> CategoryIcons { get; set; } = [];
+    public List<EuropeanWasteCatalogueCodeListItem> EuropeanWasteCatalogueCodes { get; set; } = [];
+    public List<RefuseType> RefuseTypes { get; set; } = [];
 
     public static Store Load(string seedPath)
     {
@@ -80,6 +96,7 @@ public class Store
         Number(store.Brokerages);
         Number(store.Brokers);
         Number(store.RateCards);
+        Number(store.RefuseTypes);
         return store;
     }
 

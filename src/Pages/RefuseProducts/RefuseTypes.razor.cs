@@ -70,6 +70,8 @@ public partial class RefuseTypes
             Pagination = new PaginationModel(page, sizeOfPage),
             OrderBy = new OrderByModel(sortingField, direction, "Id"),
             OrSearch = _search,
+            ProductTitleContains = _searchString,
+            ProductDescriptionContains = _searchString,
             Status = "Active"
         };
 

@@ -103,8 +103,11 @@ public class UserTests : AppTestContext
         app.Find($"{drawer} #txtEditUserName").Input("Beatrice Manager");
         app.Find($"{drawer} #btnEditUserSubmit").Click();
 
-        app.WaitForAssertion(() => Assert.Contains("Beatrice Manager", app.Find($"#tblRowName-{BeaManager.Key}").TextContent));
-        Assert.Contains("User has been edited.", app.Markup);
+        app.WaitForAssertion(() =>
+        {
+            Assert.Contains("Beatrice Manager", app.Find($"#tblRowName-{BeaManager.Key}").TextContent);
+            Assert.Contains("User has been edited.", app.Markup);
+        });
         Assert.Equal("Beatrice Manager", Store.FindUser(BeaManager.Key)!.Name);
         Assert.Equal(["Broker Development Manager"], Store.RoleNames(Store.FindUser(BeaManager.Key)!));
 

@@ -15,7 +15,6 @@ namespace DorsaBex.Stubs;
 
 public static class BrokerEndpoints
 {
-    private const int MaxNameLength = 120;
     private const string OnlyKeyContact = "Unable to remove the only active Key Contact";
 
     public static void Map(WebApplication app)
@@ -138,7 +137,7 @@ public static class BrokerEndpoints
 
     private static string? Refusal(Name? name, TelephoneNumber? telephone) =>
         string.IsNullOrWhiteSpace(name?.GivenName) || string.IsNullOrWhiteSpace(name.Surname) ? "A given name and a surname are required."
-        : new[] { name.GivenName, name.MiddleName, name.Surname }.Any(part => part?.Length > MaxNameLength) ? $"Each part of a name can be at most {MaxNameLength} characters."
+        : new[] { name.GivenName, name.MiddleName, name.Surname }.Any(part => part?.Length > StandIn.MaxNameLength) ? $"Each part of a name can be at most {StandIn.MaxNameLength} characters."
         : telephone?.IsValid != true ? "Invalid Telephone Number"
         : null;
 

@@ -12,8 +12,6 @@ namespace DorsaBex.Stubs;
 
 public static class BrokerageEndpoints
 {
-    private const int MaxNameLength = 120;
-
     private static readonly Dictionary<string, Func<Brokerage, object?>> SortKeys =
         StandIn.SortKeys<Brokerage>(("Name", brokerage => brokerage.Name));
 
@@ -83,8 +81,7 @@ public static class BrokerageEndpoints
     /// UK telephone number and UK postcode.
     /// </summary>
     private static string? Refusal(string? name, Address? address, EmailAddress? email, TelephoneNumber? telephone) =>
-        string.IsNullOrWhiteSpace(name) ? "A name is required."
-        : name.Trim().Length > MaxNameLength ? $"A name can be at most {MaxNameLength} characters."
+        StandIn.NameRefusal(name) is { } nameRefusal ? nameRefusal
         : email?.IsValid != true ? "Invalid Email"
         : telephone?.IsValid != true ? "Invalid Telephone Number"
         : string.IsNullOrWhiteSpace(address?.AddressLine1) ? "Address line 1 is required."

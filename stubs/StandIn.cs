@@ -36,6 +36,16 @@ public static class StandIn
         RefuseTypeEndpoints.Map(app);
     }
 
+    public const int MaxNameLength = 120;
+
+    /// <summary>
+    /// Why a name is refused (missing, or longer than MaxNameLength once trimmed), or null.
+    /// </summary>
+    public static string? NameRefusal(string? name) =>
+        string.IsNullOrWhiteSpace(name) ? "A name is required."
+        : name.Trim().Length > MaxNameLength ? $"A name can be at most {MaxNameLength} characters."
+        : null;
+
     public static IResult Success<T>(T data) => Results.Ok(new ResultModel<T> { IsSuccess = true, Data = data });
 
     public static IResult Refusal(int statusCode, List<string> reasons, string? message = null) =>

@@ -10,8 +10,6 @@ namespace DorsaBex.Stubs;
 
 public static class UserEndpoints
 {
-    private const int MaxNameLength = 120;
-
     private static readonly Dictionary<string, Func<SystemUser, object?>> SortKeys =
         StandIn.SortKeys<SystemUser>(("Name", user => user.Name));
 
@@ -72,9 +70,9 @@ public static class UserEndpoints
                 return UserNotFound();
             }
 
-            if (NameRefusal(request.DisplayName) is { } nameRefusal)
+            if (StandIn.NameRefusal(request.DisplayName) is { } nameRefusal)
             {
-                return nameRefusal;
+                return StandIn.Refusal(StatusCodes.Status400BadRequest, [nameRefusal]);
             }
 
             if (request.BusinessRoleKeys.Count == 0)
@@ -110,9 +108,9 @@ public static class UserEndpoints
                 return StandIn.Refusal(StatusCodes.Status404NotFound, ["The account was not found."], "Your name was not updated.");
             }
 
-            if (NameRefusal(request.Name, "Your name was not updated.") is { } nameRefusal)
+            if (StandIn.NameRefusal(request.Name) is { } nameRefusal)
             {
-                return nameRefusal;
+                return StandIn.Refusal(StatusCodes.Status400BadRequest, [nameRefusal], "Your name was not updated.");
             }
 
             user.Name = request.Name.Trim();
@@ -121,11 +119,6 @@ public static class UserEndpoints
     }
 
     private static IResult UserNotFound() => StandIn.Refusal(StatusCodes.Status404NotFound, ["The user was not found."]);
-
-    private static IResult? NameRefusal(string? name, string? message = null) =>
-        string.IsNullOrWhiteSpace(name) ? StandIn.Refusal(StatusCodes.Status400BadRequest, ["A name is required."], message)
-        : name.Trim().Length > MaxNameLength ? StandIn.Refusal(StatusCodes.Status400BadRequest, [$"A name can be at most {MaxNameLength} characters."], message)
-        : null;
 
     private static IResult? UnknownRoles(IEnumerable<Guid> roleKeys, Store store) =>
         roleKeys.All(key => store.BusinessRoles.Any(role => role.BusinessRoleKey == key))

@@ -49,6 +49,17 @@ public class BrokerageTests : AppTestContext
         app.WaitForAssertion(() => Assert.Equal(["Bravo Insurance", "Acme Brokers"], ListedNames(app)));
     }
 
+    [Fact]
+    public void Search_text_with_an_ampersand_finds_its_brokerage()
+    {
+        AddBrokerage("Golf & Green Waste");
+        AddBrokerage("Acme Brokers");
+        var app = OpenBrokerages();
+
+        app.Find("#txtSearchBrokerageManagement").Input("Golf & Green");
+        app.WaitForAssertion(() => Assert.Equal(["Golf & Green Waste"], ListedNames(app)));
+    }
+
     private static void FillAddForm(IRenderedComponent<App> app, string name, string email, string telephone, string postcode)
     {
         app.Find("#txtAddBrokerageName").Input(name);

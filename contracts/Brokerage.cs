@@ -126,6 +126,7 @@ namespace DorsaBex.Contracts.Features.Brokers.GetAllBrokerageUsers.V1
     public class GetAllBrokerageUsersRequest
     {
         public PaginationModel Pagination { get; set; } = new(1, 10);
+        public OrderByModel OrderBy { get; set; } = new("", Direction.None, "Id");
         public Guid BrokerageDomainIdMatches { get; set; }
         public bool OrSearch { get; set; }
         public string NameContains { get; set; } = "";

@@ -15,6 +15,9 @@ namespace DorsaBex.Stubs;
 
 public static class BrokerEndpoints
 {
+    private static readonly Dictionary<string, Func<Broker, object?>> SortKeys =
+        StandIn.SortKeys<Broker>(("Name", broker => broker.Name.ToString()));
+
     private const string OnlyKeyContact = "Unable to remove the only active Key Contact";
 
     public static void Map(WebApplication app)
@@ -24,7 +27,7 @@ public static class BrokerEndpoints
                 store.Brokers.Where(broker => broker.BrokerageDomainId == request.BrokerageDomainIdMatches
                     && (!request.KeyContactsOnly || broker.IsKeyContact)
                     && StandIn.Matches(request.OrSearch, (broker.Name.ToString(), request.NameContains))),
-                request.Pagination, null, StandIn.SortKeys<Broker>(), ToListItem)));
+                request.Pagination, request.OrderBy, SortKeys, ToListItem)));
 
         // Given a brokerage: whether it has an active key contact. Given a broker: whether its
         // brokerage has another one.

@@ -53,6 +53,18 @@ public class BrokerTests : AppTestContext
         app.WaitForAssertion(() => Assert.Equal(["Jo BloggsKey Contact"], ListedNames(app)));
     }
 
+    [Fact]
+    public void Clicking_the_name_header_reverses_the_brokers()
+    {
+        AddBroker("Max", isKeyContact: false);
+        AddBroker("Jo", isKeyContact: true);
+        var app = OpenBrokers();
+
+        app.WaitForAssertion(() => Assert.Equal(["Jo BloggsKey Contact", "Max Bloggs"], ListedNames(app)));
+        app.Find("#tblHeaderNameSort").Click();
+        app.WaitForAssertion(() => Assert.Equal(["Max Bloggs", "Jo BloggsKey Contact"], ListedNames(app)));
+    }
+
     private static void FillAddForm(IRenderedComponent<App> app, string givenName, string email, string telephone)
     {
         app.Find("#txtAddBrokerGivenName").Input(givenName);

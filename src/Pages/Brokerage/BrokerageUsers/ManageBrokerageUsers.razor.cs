@@ -436,6 +436,7 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
                     var searchModel = new GetAllBrokerageUsersRequest()
                     {
                         Pagination = new PaginationModel(page, pageSize),
+                        OrderBy = new OrderByModel(state.SortLabel ?? "", (Calrobex.Data.Repositories.Models.Direction)sortDirection, "Id"),
                         BrokerageDomainIdMatches = DomainId,
                         OrSearch = _search,
                         NameContains = _searchString,

@@ -80,6 +80,17 @@ public class RateCardTests : AppTestContext
     }
 
     [Fact]
+    public void A_workbook_with_an_upper_case_extension_is_uploaded()
+    {
+        AddRateCard("Suez.xlsx", new DateTime(2026, 1, 5));
+        var app = OpenPrices();
+
+        Upload(app, ("Prices.XLSX", Workbook("Biffa.xlsx")));
+
+        app.WaitForAssertion(() => Assert.Equal(["Prices", "Suez"], ListedSuppliers(app).Order()));
+    }
+
+    [Fact]
     public void A_mixed_upload_lists_both_outcomes_and_the_superseded_card_moves_to_history()
     {
         var oldBiffa = AddRateCard("Biffa.xlsx", new DateTime(2026, 1, 5));

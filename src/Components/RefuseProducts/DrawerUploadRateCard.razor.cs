@@ -52,9 +52,8 @@ public partial class DrawerUploadRateCard
 
         foreach (var file in files)
         {
-            // The extension check is case-sensitive, so a file ending in ".XLSX" is skipped even
-            // though the picker accepts it.
-            if (file.Name.EndsWith(".xlsx") || file.Name.EndsWith(".xls"))
+            // The extension check ignores case, so a file ending in ".XLSX" is taken like ".xlsx".
+            if (file.Name.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) || file.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 _fileNames.Add(file.Name);
                 // Files with the same name and size are attached only once, but every name is

@@ -1,6 +1,5 @@
 // Stand-in for the AdminPortalBFF API and the sign-in service: the services, the endpoints and the
 // answers they share.
-using System.Net;
 using Calrobex.Data.Repositories.Models;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Shared;
@@ -54,8 +53,7 @@ public static class StandIn
 
     /// <summary>
     /// With orSearch, a row matches when any filter's text is in its value; otherwise every filter
-    /// that has text must be. The pages send search text HTML-encoded, so filters are decoded
-    /// first. Matching ignores case.
+    /// that has text must be. Matching ignores case.
     /// </summary>
     public static bool Matches(bool orSearch, params (string? Value, string? Filter)[] filters) =>
         orSearch
@@ -63,7 +61,7 @@ public static class StandIn
             : filters.All(filter => string.IsNullOrEmpty(filter.Filter) || Contains(filter.Value, filter.Filter));
 
     private static bool Contains(string? value, string? filter) =>
-        !string.IsNullOrEmpty(filter) && (value ?? "").Contains(WebUtility.HtmlDecode(filter), StringComparison.OrdinalIgnoreCase);
+        !string.IsNullOrEmpty(filter) && (value ?? "").Contains(filter, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
     /// Sorts by the asked field when it is one of sortKeys and a direction is given, else by Id, and

@@ -38,15 +38,19 @@ public class BrokerTests : AppTestContext
     public void Brokers_are_listed_under_their_brokerage_with_search_and_key_contacts_only()
     {
         AddBroker("Jo", isKeyContact: true);
-        AddBroker("Max", isKeyContact: false);
+        AddBroker("Max", isKeyContact: false).Name.Surname = "O'Neil";
         AddBrokerage("Other Brokers");
         var app = OpenBrokers();
 
-        app.WaitForAssertion(() => Assert.Equal(["Jo BloggsKey Contact", "Max Bloggs"], ListedNames(app)));
+        app.WaitForAssertion(() => Assert.Equal(["Jo BloggsKey Contact", "Max O'Neil"], ListedNames(app)));
 
         app.Find("#txtSearchBrokerageUserManagement").Input("max");
-        app.WaitForAssertion(() => Assert.Equal(["Max Bloggs"], ListedNames(app)));
+        app.WaitForAssertion(() => Assert.Equal(["Max O'Neil"], ListedNames(app)));
         app.Find("#txtSearchBrokerageUserManagement").Input("");
+        app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
+        app.Find("#txtSearchBrokerageUserManagement").Input("o'neil");
+        app.WaitForAssertion(() => Assert.Equal(["Max O'Neil"], ListedNames(app)));
+        app.Find("#txtSearchBrokerageUserManagement").Input("x");
         app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
 
         app.Find("#btnKeyContactsFilter").Change(true);

@@ -50,7 +50,7 @@ public class BrokerageTests : AppTestContext
     }
 
     [Fact]
-    public void Search_text_with_an_ampersand_finds_its_brokerage()
+    public void Search_text_with_an_ampersand_finds_its_brokerage_and_one_character_lists_all_again()
     {
         AddBrokerage("Golf & Green Waste");
         AddBrokerage("Acme Brokers");
@@ -58,6 +58,9 @@ public class BrokerageTests : AppTestContext
 
         app.Find("#txtSearchBrokerageManagement").Input("Golf & Green");
         app.WaitForAssertion(() => Assert.Equal(["Golf & Green Waste"], ListedNames(app)));
+
+        app.Find("#txtSearchBrokerageManagement").Input("x");
+        app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
     }
 
     private static void FillAddForm(IRenderedComponent<App> app, string name, string email, string telephone, string postcode)

@@ -37,7 +37,7 @@ public class RateCardTests : AppTestContext
     [Fact]
     public void Current_rate_cards_are_listed_newest_first_with_search_and_sort()
     {
-        AddRateCard("Biffa.xlsx", new DateTime(2026, 1, 5));
+        var biffa = AddRateCard("Biffa.xlsx", new DateTime(2026, 1, 5));
         AddRateCard("Veolia.xls", new DateTime(2026, 3, 1));
         AddRateCard("Suez.xlsx", new DateTime(2025, 12, 1), superseded: true);
         var app = OpenPrices();
@@ -52,6 +52,12 @@ public class RateCardTests : AppTestContext
 
         app.Find("#tblHeaderLastUpdatedSort").Click();
         app.WaitForAssertion(() => Assert.Equal(["Biffa", "Veolia"], ListedSuppliers(app)));
+
+        biffa.SupplierName = "Biffa & Sons";
+        app.Find("#txtSearchCurrentPrices").Input("a & s");
+        app.WaitForAssertion(() => Assert.Equal(["Biffa & Sons"], ListedSuppliers(app)));
+        app.Find("#txtSearchCurrentPrices").Input("x");
+        app.WaitForAssertion(() => Assert.Equal(["Biffa & Sons", "Veolia"], ListedSuppliers(app)));
     }
 
     private static void Upload(IRenderedComponent<App> app, params (string Name, byte[] Content)[] files)
@@ -159,15 +165,19 @@ public class RateCardTests : AppTestContext
     [Fact]
     public void History_lists_superseded_cards_by_supplier_with_search_and_download()
     {
-        AddRateCard("Veolia.xls", new DateTime(2026, 1, 5), superseded: true);
+        AddRateCard("O'Neil.xls", new DateTime(2026, 1, 5), superseded: true);
         var biffa = AddRateCard("Biffa.xlsx", new DateTime(2026, 2, 5), superseded: true);
         AddRateCard("Suez.xlsx", new DateTime(2026, 3, 5));
         var app = OpenPrices("/refuseproducts/supplierprices/history");
 
-        app.WaitForAssertion(() => Assert.Equal(["Biffa", "Veolia"], ListedSuppliers(app)));
-        app.Find("#txtSearchPricesHistory").Input("veo");
-        app.WaitForAssertion(() => Assert.Equal(["Veolia"], ListedSuppliers(app)));
+        app.WaitForAssertion(() => Assert.Equal(["Biffa", "O'Neil"], ListedSuppliers(app)));
+        app.Find("#txtSearchPricesHistory").Input("o'n");
+        app.WaitForAssertion(() => Assert.Equal(["O'Neil"], ListedSuppliers(app)));
         app.Find("#txtSearchPricesHistory").Input("");
+        app.WaitForAssertion(() => Assert.Equal(2, ListedSuppliers(app).Length));
+        app.Find("#txtSearchPricesHistory").Input("o'n");
+        app.WaitForAssertion(() => Assert.Equal(["O'Neil"], ListedSuppliers(app)));
+        app.Find("#txtSearchPricesHistory").Input("x");
         app.WaitForAssertion(() => Assert.Equal(2, ListedSuppliers(app).Length));
 
         app.Find($"{Row(biffa)}[data-name=actions] button[data-name=download-button]").Click();

@@ -37,6 +37,12 @@ public class RefuseTypeTests : AppTestContext
 
         app.Find("#txtSearchRefuseTypes").Input("asbestos");
         app.WaitForAssertion(() => Assert.Contains("No matching records found", app.Find("#tblRefuseTypes").TextContent));
+
+        app.Find("#txtSearchRefuseTypes").Input("x");
+        app.WaitForAssertion(() => Assert.Equal(5, ListedTitles(app).Length));
+        Glass.ProductDescription = "Bottles & jars";
+        app.Find("#txtSearchRefuseTypes").Input("s & j");
+        app.WaitForAssertion(() => Assert.Equal(["Glass"], ListedTitles(app)));
     }
 
     [Fact]

@@ -29,17 +29,23 @@ public class UserTests : AppTestContext
     }
 
     [Fact]
-    public void Search_starts_at_three_characters_and_clearing_it_lists_everyone()
+    public void Search_starts_at_three_characters_matches_the_typed_text_and_shorter_text_lists_everyone()
     {
+        Store.FindUser(BeaManager.Key)!.Name = "Bea O'Manager";
         var app = OpenUsers();
 
         app.Find("#txtSearchUserManagment").Input("be");
         app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
 
         app.Find("#txtSearchUserManagment").Input(" bea.manager ");
-        app.WaitForAssertion(() => Assert.Equal(["Bea Manager"], ListedNames(app)));
+        app.WaitForAssertion(() => Assert.Equal(["Bea O'Manager"], ListedNames(app)));
 
         app.Find("#txtSearchUserManagment").Input("");
+        app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
+
+        app.Find("#txtSearchUserManagment").Input("o'man");
+        app.WaitForAssertion(() => Assert.Equal(["Bea O'Manager"], ListedNames(app)));
+        app.Find("#txtSearchUserManagment").Input("x");
         app.WaitForAssertion(() => Assert.Equal(2, ListedNames(app).Length));
     }
 

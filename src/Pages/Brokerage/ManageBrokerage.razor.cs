@@ -115,10 +115,7 @@ public partial class ManageBrokerage
     {
         const int minlen = 2;
 
-        // The text is encoded before the length test, so the test counts encoded characters: "a&"
-        // becomes "a&amp;", which is 6 characters long and does trigger a search.
         searchString = searchString.Trim();
-        searchString = WebUtility.HtmlEncode(searchString);
 
         // A search runs only at three or more characters, so one- and two-character entries do not
         // hit the backend.
@@ -130,12 +127,12 @@ public partial class ManageBrokerage
             _table.ReloadServerData();
         }
 
-        // A search is cleared only if one is already active and the box is now empty or exactly
-        // two characters long. Clearing resets both the OR flag and the filter text before the
-        // reload.
+        // A search is cleared only if one is already active and the box is now empty or two
+        // characters long or fewer. Clearing resets both the OR flag and the filter text before
+        // the reload.
         if (_searchString.Length > minlen)
         {
-            if (searchString == "" || (searchString.Length == minlen))
+            if (searchString.Length <= minlen)
             {
                 _search = false;
                 _searchString = string.Empty;

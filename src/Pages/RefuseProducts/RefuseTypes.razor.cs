@@ -110,11 +110,8 @@ public partial class RefuseTypes
         var minSearchLength = 2;
 
         searchString = searchString.Trim();
-        searchString = WebUtility.HtmlEncode(searchString);
 
-        // The check runs after trimming and HTML-encoding, and encoding can make the text longer.
-        // For example, "&" becomes "&amp;" (5 characters), so the length limit applies to the
-        // encoded text. A search needs more than 2 characters.
+        // The check runs after trimming. A search needs more than 2 characters.
         if (searchString.Length > minSearchLength && !string.IsNullOrWhiteSpace(searchString))
         {
             _search = true;
@@ -123,9 +120,9 @@ public partial class RefuseTypes
             _table.ReloadServerData();
         }
 
-        // The search is cleared only when one was active and the input becomes empty or exactly 2
-        // characters long. A 1-character input keeps the earlier search.
-        if (_searchString.Length > minSearchLength && (searchString == "" || searchString.Length == minSearchLength))
+        // The search is cleared only when one was active and the input becomes 2 characters long or
+        // fewer.
+        if (_searchString.Length > minSearchLength && searchString.Length <= minSearchLength)
         {
             _search = false;
             _searchString = string.Empty;

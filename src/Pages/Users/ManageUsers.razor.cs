@@ -83,9 +83,6 @@ namespace DorsaBex.UI.Pages.Users
         {
             int characterThreshold = 2;
             searchString = searchString.Trim();
-            // The length check runs on the encoded text, so a character such as an ampersand
-            // counts as several characters toward the threshold.
-            searchString = WebUtility.HtmlEncode(searchString);
             // Only terms longer than two characters trigger a search; "ab" alone leaves the
             // current results unchanged.
             if (searchString.Length > characterThreshold && !string.IsNullOrWhiteSpace(searchString))
@@ -95,12 +92,10 @@ namespace DorsaBex.UI.Pages.Users
                 _table.ReloadServerData();
             }
             // This checks the stored term, not the new one, so clearing happens only when an
-            // active search exists and the input drops to empty or exactly two characters.
+            // active search exists and the input drops to two characters or fewer.
             if (_searchString.Length > characterThreshold)
             {
-                // A single character does not clear an active search; only empty or two-character
-                // input does.
-                if (searchString == string.Empty || searchString.Length == characterThreshold)
+                if (searchString.Length <= characterThreshold)
                 {
                     _search = false;
                     _searchString = string.Empty;

@@ -510,7 +510,7 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
 
 
         /// <summary>
-        /// Search runs only for terms longer than two characters after trimming and HTML-encoding.
+        /// Search runs only for terms longer than two characters after trimming.
         /// For example, "ab" does not search, but "abc" does. Shorter terms avoid a reload on every
         /// keystroke.
         /// </summary>
@@ -519,9 +519,6 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
             int searchLength = 2;
 
             searchString = searchString.Trim();
-            // Encoding happens before the length check, so "a&b" becomes "a&amp;b" and counts as
-            // seven characters.
-            searchString = WebUtility.HtmlEncode(searchString);
 
             if (searchString.Length > searchLength && !string.IsNullOrWhiteSpace(searchString))
             {
@@ -531,11 +528,10 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
             }
 
             // The filter is cleared only when a search is active and the box is either emptied or
-            // cut back to exactly two characters. A single remaining character leaves the old
-            // search in place.
+            // cut back to two characters or fewer.
             if (_searchString.Length > searchLength)
             {
-                if (searchString == "" || searchString.Length == searchLength)
+                if (searchString.Length <= searchLength)
                 {
                     _search = false;
                     _searchString = string.Empty;

@@ -105,7 +105,7 @@ public class Current : ComponentBase
             toolbar.AddAttribute(34, "AdornmentColor", Color.Dark);
             toolbar.AddAttribute(35, "IconSize", Size.Medium);
             toolbar.AddAttribute(36, "Class", "mt-0");
-            // Search input is capped at 120 characters before trimming and encoding.
+            // Search input is capped at 120 characters before trimming.
             toolbar.AddAttribute(37, "MaxLength", 120);
             toolbar.AddAttribute(38, "AutoGrow", true);
             toolbar.AddAttribute(39, "MaxLines", 2);
@@ -391,11 +391,6 @@ public class Current : ComponentBase
         // spaces never count towards the minimum length.
         searchString = searchString.Trim();
 
-        // The term is HTML-encoded before the length check, so encoded characters lengthen it. For
-        // example, "a&" becomes "a&amp;", which is 6 characters and triggers a search.
-        searchString = WebUtility.HtmlEncode(searchString);
-
-
         // Only terms longer than two characters start a search. "ab" does not search, but "abc"
         // does.
         if (searchString.Length > minSearchCharitons
@@ -407,11 +402,11 @@ public class Current : ComponentBase
             _table.ReloadServerData();
         }
 
-        // A previous search is dropped only when the box is cleared or trimmed to exactly two
-        // characters. Other shorter input leaves the last search in place.
+        // A previous search is dropped once the box is cleared or trimmed to two characters or
+        // fewer.
         if (_searchString.Length > minSearchCharitons)
         {
-            if (searchString == "" || searchString.Length == minSearchCharitons)
+            if (searchString.Length <= minSearchCharitons)
             {
                 _search = false;
                 _searchString = string.Empty;

@@ -83,8 +83,7 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
                     __builder3.AddComponentParameter(31, "AdornmentColor", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(global::MudBlazor.Color.Dark));
                     __builder3.AddComponentParameter(32, "IconSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Size>(global::MudBlazor.Size.Medium));
                     __builder3.AddComponentParameter(33, "Class", "mt-0");
-                    // 120 is the limit on raw input. HtmlEncode in OnSearch can make the text sent
-                    // to the backend longer than this.
+                    // 120 is the limit on the text sent to the backend.
                     __builder3.AddComponentParameter(34, "MaxLength", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(120));
                     __builder3.AddComponentParameter(35, "AutoGrow", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                     __builder3.AddComponentParameter(36, "MaxLines", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
@@ -407,9 +406,9 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
         };
 
         /// <summary>
-        /// Applies a search only when the trimmed, encoded term is longer than minSearchLength,
-        /// which means 3 or more characters. It drops an active search when the box is cleared or
-        /// cut back to exactly 2 characters.
+        /// Applies a search only when the trimmed term is longer than minSearchLength, which means
+        /// 3 or more characters. It drops an active search when the box is cleared or cut back to
+        /// 2 characters or fewer.
         /// </summary>
         private void OnSearch(string searchString)
         {
@@ -418,10 +417,6 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
             // Trim is called on the value directly, so a null value from the field would throw
             // here.
             searchString = searchString.Trim();
-            // The term is HTML-encoded before both the length check and the request, so the
-            // backend receives the encoded text. For example, "a&b" (3 characters) becomes
-            // "a&amp;b" (7 characters).
-            searchString = System.Net.WebUtility.HtmlEncode(searchString);
 
             // Storing the term and reloading the table makes ServerReload pick up the new filters
             // and go back through the backend.
@@ -437,8 +432,9 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
             if (_searchString.Length > minSearchLength)
             {
                 // The check uses the new term, while the guard above uses the stored one. Clearing
-                // the box sends "", and that resets the filters and reloads everything.
-                if (searchString == "" || searchString.Length == minSearchLength)
+                // the box, or cutting it to two characters or fewer, resets the filters and reloads
+                // everything.
+                if (searchString.Length <= minSearchLength)
                 {
                     _search = false;
                     _searchString = string.Empty;

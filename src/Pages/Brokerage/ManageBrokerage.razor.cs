@@ -180,7 +180,7 @@ public partial class ManageBrokerage
             SetIsActiveBrokerageRequest brokerageStatusRequest = new SetIsActiveBrokerageRequest
             {
                 DomainId = brokerage.DomainId,
-                IsActive = !brokerage.IsActive.Value
+                IsActive = brokerage.IsActive == false
             };
 
             var rtn = await client.PatchAsJsonAsync(

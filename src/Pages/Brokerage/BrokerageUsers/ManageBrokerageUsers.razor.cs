@@ -158,9 +158,9 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
             builder.CloseComponent();
 
             // The add drawer is built only once the brokerage has loaded and is active. Until the
-            // first load finishes, _brokerage is null and the disabled button shows.
-            // IsActive.Value throws if the brokerage comes back with no active flag.
-            if (_brokerage != null && _brokerage.IsActive.Value)
+            // first load finishes, _brokerage is null and the disabled button shows. A null active
+            // flag counts as active, as on the brokerages page.
+            if (_brokerage != null && _brokerage.IsActive != false)
             {
                 builder.OpenComponent<AuthorizeView>(46);
                 builder.AddComponentParameter(47, "Roles", EditorRoles);
@@ -338,7 +338,7 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
                 }));
                 builder.CloseComponent();
             }
-            else if (_brokerage != null && _brokerage.IsActive.Value)
+            else if (_brokerage != null && _brokerage.IsActive != false)
             {
                 builder.OpenComponent<MudTooltip>(162);
                 builder.AddComponentParameter(163, "Text", "Editing a user is not possible for deactivated Brokers");
@@ -550,9 +550,8 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
             {
                 using (var client = HttpClientFactory.CreateClient("AdminPortalBFF"))
                 {
-                    // IsActive.Value throws if the flag is null. The catch below turns that into
-                    // the generic error message.
-                    var request = new SetIsActiveBrokerageUserRequest() { DomainId = brokerageUser.DomainId, IsActive = !brokerageUser.IsActive.Value };
+                    // A null flag counts as active, as in the row actions, so it is deactivated.
+                    var request = new SetIsActiveBrokerageUserRequest() { DomainId = brokerageUser.DomainId, IsActive = brokerageUser.IsActive == false };
                     var response = await client.PatchAsJsonAsync("api/v1/BrokerageUserManagement/SetIsActiveBrokerageUser", request);
                     if (response.IsSuccessStatusCode)
                     {

@@ -138,6 +138,23 @@ public class BrokerTests : AppTestContext
     }
 
     [Fact]
+    public void Reopening_edit_lifts_the_key_contact_lock_once_another_key_contact_exists()
+    {
+        var jo = AddBroker("Jo", isKeyContact: true);
+        var max = AddBroker("Max", isKeyContact: false);
+        var app = OpenBrokers();
+        var row = $"#tblRowActions-{jo.DomainId}";
+        app.WaitForElement($"{row} #btnEditBroker").Click();
+        app.WaitForAssertion(() => Assert.True(app.Find($"{row} #chkEditKeyContact").HasAttribute("disabled")));
+
+        app.Find($"{row} .mud-overlay").Click();
+        max.IsKeyContact = true;
+        app.Find($"{row} #btnEditBroker").Click();
+
+        app.WaitForAssertion(() => Assert.False(app.Find($"{row} #chkEditKeyContact").HasAttribute("disabled")));
+    }
+
+    [Fact]
     public void Edit_broker_saves_a_broker_without_a_system_user_key()
     {
         AddBroker("Jo", isKeyContact: true);

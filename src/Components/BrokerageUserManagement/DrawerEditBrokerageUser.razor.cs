@@ -102,8 +102,10 @@ public partial class DrawerEditBrokerageUser
         var hasOtherContacts = await response_has_other_contacts.Content.ReadFromJsonAsync<ResultModel<bool>>();
 
         // A null or failed lookup counts the same as "no other key contacts", so the checkbox is
-        // forced on and locked.
-        if (hasOtherContacts!.Data != true)
+        // forced on and locked. Otherwise a lock from an earlier opening is lifted.
+        _lastKeyContact = false;
+        _keyContactTooltipText = "";
+        if (hasOtherContacts?.Data != true)
         {
             _model.IsKeyContact = true;
             _lastKeyContact = true;

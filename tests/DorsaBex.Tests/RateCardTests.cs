@@ -97,6 +97,19 @@ public class RateCardTests : AppTestContext
     }
 
     [Fact]
+    public void A_workbook_over_500_KiB_is_refused_with_the_reason_and_the_spinner_stops()
+    {
+        AddRateCard("Suez.xlsx", new DateTime(2026, 1, 5));
+        var app = OpenPrices();
+
+        Upload(app, ("Big.xlsx", new byte[600 * 1024]));
+
+        app.WaitForAssertion(() => Assert.Contains("exceeds the maximum of 512000 bytes", app.Find("#staUploadRateCardGenericError").TextContent));
+        Assert.Equal("Upload", app.Find("#btnUploadRateCardSubmit").TextContent.Trim());
+        Assert.Single(Store.RateCards);
+    }
+
+    [Fact]
     public void A_mixed_upload_lists_both_outcomes_and_the_superseded_card_moves_to_history()
     {
         var oldBiffa = AddRateCard("Biffa.xlsx", new DateTime(2026, 1, 5));

@@ -111,12 +111,12 @@ public partial class DrawerUploadRateCard
             var systemUserKey = (await UserHelperService.GetLoggedInUserSystemKey()).ToString();
             var userName = await UserHelperService.GetLoggedInUserName();
 
-            var formData = new MultipartFormDataContent();
+            using var formData = new MultipartFormDataContent();
 
             foreach (var file in _selectedFiles)
             {
                 // OpenReadStream throws if a file is larger than 512,000 bytes (500 KiB), so a
-                // larger spreadsheet fails the whole upload.
+                // larger spreadsheet fails the whole upload and its reason is shown.
                 var content = new StreamContent(file.OpenReadStream(512000));
                 // Every part is labelled as .xlsx, including .xls files; the receiving service
                 // sees this type for both.
@@ -177,6 +177,12 @@ public partial class DrawerUploadRateCard
             _submitting = false;
             StateHasChanged();
             await OnStateChange.InvokeAsync();
+        }
+        catch (IOException ex)
+        {
+            _hasGenericError = true;
+            _genericErrorMessage = ex.Message;
+            _submitting = false;
         }
         finally
         {

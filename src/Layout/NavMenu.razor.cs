@@ -12,7 +12,7 @@ namespace DorsaBex.UI.Layout
     /// The whole menu needs a signed-in user; each section below adds its own role check on top.
     /// </summary>
     [Authorize]
-    public class NavMenu : ComponentBase
+    public class NavMenu : ComponentBase, IDisposable
     {
         [Inject]
         private NavigationManager NavigationManager { get; set; }
@@ -170,8 +170,7 @@ namespace DorsaBex.UI.Layout
         }
 
         /// <summary>
-        /// The class does not declare IDisposable, so this method must be called directly to
-        /// unsubscribe from LocationChanged.
+        /// Called by the framework when the menu is removed, to unsubscribe from LocationChanged.
         /// </summary>
         public void Dispose()
         {

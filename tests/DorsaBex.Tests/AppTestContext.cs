@@ -1,3 +1,4 @@
+using System.Net;
 using System.Security.Claims;
 using DorsaBex.Stubs;
 using DorsaBex.UI;
@@ -30,7 +31,12 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
     protected HttpClient StandInClient => _standIn.GetTestClient();
     protected NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 
-    protected AppTestContext(HttpMessageHandler? apiHandler = null)
+    /// <summary>
+    /// While set, API requests whose path contains this text are answered 500 with an empty body.
+    /// </summary>
+    protected string? FailingPath { get; set; }
+
+    protected AppTestContext()
     {
         var standIn = WebApplication.CreateBuilder();
         standIn.WebHost.UseTestServer();
@@ -43,7 +49,7 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
         Services.AddMudServices();
         Services.AddScoped<IUserHelperService, UserHelperService>();
         Services.AddHttpClient("AdminPortalBFF", client => client.BaseAddress = new Uri("http://localhost/"))
-            .ConfigurePrimaryHttpMessageHandler(() => apiHandler ?? _standIn.GetTestServer().CreateHandler());
+            .ConfigurePrimaryHttpMessageHandler(() => new FailingFor(this, _standIn.GetTestServer().CreateHandler()));
         ComponentFactories.AddStub<RemoteAuthenticatorView>();
         Auth = AddAuthorization();
         // The app's own authorization rules, rather than bUnit's stand-in for them.
@@ -53,6 +59,14 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
     }
 
     public Task InitializeAsync() => _standIn.StartAsync();
+
+    private class FailingFor(AppTestContext context, HttpMessageHandler standIn) : DelegatingHandler(standIn)
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            context.FailingPath is { } path && request.RequestUri!.AbsolutePath.Contains(path)
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("") })
+                : base.SendAsync(request, cancellationToken);
+    }
 
     public new async Task DisposeAsync()
     {

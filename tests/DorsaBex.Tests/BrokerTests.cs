@@ -155,6 +155,25 @@ public class BrokerTests : AppTestContext
     }
 
     [Fact]
+    public void Edit_broker_reports_a_failed_lookup_and_a_failed_save()
+    {
+        var jo = AddBroker("Jo", isKeyContact: true);
+        var app = OpenBrokers();
+        var row = $"#tblRowActions-{jo.DomainId}";
+        FailingPath = "BrokerageUserManagement/Get/";
+        app.WaitForElement($"{row} #btnEditBroker").Click();
+        app.WaitForAssertion(() => Assert.Contains("Unable to fetch account, edit unavailable.", app.Markup));
+        app.Find($"{row} .mud-overlay").Click();
+
+        FailingPath = "updatebrokerageuser";
+        app.Find($"{row} #btnEditBroker").Click();
+        app.WaitForAssertion(() => Assert.Equal("07700 900123", app.Find($"{row} #txtEditBrokerTelephone").GetAttribute("value")));
+        app.Find($"{row} #btnEditBrokerSubmit").Click();
+
+        app.WaitForAssertion(() => Assert.Contains("There was a problem updating the Broker User.", app.Find($"{row} #staEditBrokerError").TextContent));
+    }
+
+    [Fact]
     public void Edit_broker_saves_a_broker_without_a_system_user_key()
     {
         AddBroker("Jo", isKeyContact: true);

@@ -140,6 +140,28 @@ public class BrokerageTests : AppTestContext
     }
 
     [Fact]
+    public void Edit_brokerage_reports_a_failed_lookup_and_a_failed_save_and_restores_the_saved_name()
+    {
+        var brokerage = AddBrokerage("Acme Brokers");
+        var app = OpenBrokerages();
+        var drawer = $"#pnlEditBrokerage-{brokerage.DomainId}";
+        FailingPath = "GetBrokerage/";
+        app.WaitForElement($"#btnEditBrokerageEnabled-{brokerage.DomainId}").Click();
+        app.WaitForAssertion(() => Assert.Contains("Unable to fetch brokerage, edit unavailable.", app.Markup));
+        app.Find(drawer).ParentElement!.QuerySelector(".mud-overlay")!.Click();
+
+        FailingPath = "updatebrokerage";
+        app.Find($"#btnEditBrokerageEnabled-{brokerage.DomainId}").Click();
+        app.WaitForAssertion(() => Assert.Equal("Acme Brokers", app.Find($"{drawer} #txtEditBrokerageName").GetAttribute("value")));
+        app.Find($"{drawer} #txtEditBrokerageName").Input("Acme Renamed");
+        app.Find($"{drawer} #btnEditBrokerageSubmit").Click();
+
+        app.WaitForAssertion(() => Assert.Contains("There was a problem editing the brokerage.", app.Find($"{drawer} #staEditBrokerageError").TextContent));
+        Assert.Equal("Acme Brokers", app.Find($"{drawer} #txtEditBrokerageName").GetAttribute("value"));
+        Assert.Equal("Acme Brokers", brokerage.Name);
+    }
+
+    [Fact]
     public void Deactivating_a_brokerage_deactivates_its_brokers_greys_the_row_and_disables_edit()
     {
         var brokerage = AddBrokerage("Acme Brokers");

@@ -46,6 +46,16 @@ public class RefuseTypeTests : AppTestContext
     }
 
     [Fact]
+    public void A_failed_options_lookup_is_reported_and_the_types_still_list()
+    {
+        FailingPath = "getrefusetypeoptions";
+
+        var app = OpenRefuseTypes();
+
+        Assert.Contains("Something went wrong.", app.Markup);
+    }
+
+    [Fact]
     public void The_edit_drawer_shows_the_current_choice_and_save_updates_the_row()
     {
         var app = OpenRefuseTypes();

@@ -1,4 +1,3 @@
-using System.Net;
 using MudBlazor;
 using System.Text.Json;
 using DorsaBex.UI.Authentication;
@@ -95,13 +94,9 @@ public class ShellTests : AppTestContext
 /// Against an API that fails, a page that throws shows GenericError in the layout, and navigating
 /// away recovers it.
 /// </summary>
-public class GenericErrorTests() : AppTestContext(new FailingApi())
+public class GenericErrorTests : AppTestContext
 {
-    private class FailingApi : HttpMessageHandler
-    {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("") });
-    }
+    public GenericErrorTests() => FailingPath = "/api/";
 
     [Fact]
     public void A_page_that_throws_shows_GenericError_until_the_user_navigates_away()

@@ -170,6 +170,22 @@ public class UserTests : AppTestContext
     }
 
     [Fact]
+    public void My_profile_reports_a_failed_lookup_and_a_failed_save_that_come_with_no_body()
+    {
+        FailingPath = "usermanagement";
+        SignIn(BeaManager);
+        var app = OpenApp("/users/my-profile");
+        app.WaitForAssertion(() => Assert.Contains("Unable to fetch account", app.Markup));
+
+        app.Find("#btnEdit").Click();
+        app.WaitForElement("#btnEditSave");
+        app.Find("#txtName").Input("Beatrice Manager");
+        app.Find("#btnEditSave").Click();
+
+        app.WaitForAssertion(() => Assert.Contains("Unable to update account", app.Markup));
+    }
+
+    [Fact]
     public void My_profile_lists_the_reasons_the_server_gives_for_a_refused_save()
     {
         Auth.SetAuthorized("Unknown User").SetClaims(new Claim("systemUserKey", Guid.NewGuid().ToString()));

@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using System.Net.Http.Json;
+using System.Text.Json;
 
 namespace DorsaBex.UI.Components.BrokerageManagement;
 
@@ -111,7 +112,7 @@ public partial class DrawerEditBrokerage : ComponentBase
     {
         HttpResponseMessage response = await _http.GetAsync($"api/v1/BrokerageManagement/GetBrokerage/{DomainId}");
 
-        ResultModel<GetBrokerageResponse>? brokerageResult = await response.Content.ReadFromJsonAsync<ResultModel<GetBrokerageResponse>>();
+        ResultModel<GetBrokerageResponse>? brokerageResult = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ResultModel<GetBrokerageResponse>>() : null;
 
         if (brokerageResult is null || !brokerageResult.IsSuccess)
         {
@@ -138,7 +139,8 @@ public partial class DrawerEditBrokerage : ComponentBase
                 DomainId = _model.DomainId,
                 Name = _model.Name,
                 IsActive = _model.IsActive,
-                Address = _model.Address,
+                // A copy, so that editing the form's address leaves the backup as loaded.
+                Address = JsonSerializer.Deserialize<Address>(JsonSerializer.Serialize(_model.Address))!,
                 EmailAddress = _model.EmailAddress,
                 TelephoneNumber = _model.TelephoneNumber
             };
@@ -208,7 +210,15 @@ public partial class DrawerEditBrokerage : ComponentBase
 
             HttpResponseMessage response = await _http.PatchAsJsonAsync($"api/v1/brokeragemanagement/updatebrokerage/{DomainId}", updateBrokerageRequest);
 
-            ResultModel<UpdateBrokerageResponse>? updateResult = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageResponse>>();
+            ResultModel<UpdateBrokerageResponse>? updateResult = null;
+            try
+            {
+                updateResult = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageResponse>>();
+            }
+            catch (JsonException)
+            {
+                // A body that is empty or not JSON leaves updateResult null.
+            }
 
             // The HTTP status is checked before the result body's own success flag.
             if (response.IsSuccessStatusCode)
@@ -238,8 +248,11 @@ public partial class DrawerEditBrokerage : ComponentBase
             }
             else
             {
-                // On a failed status the edits are replaced with the last saved values.
-                _model.Address = _backupModel.Address;
+                // On a failed status the edits are replaced with the last saved values, and the
+                // reason is shown.
+                _hasErrors = true;
+                _errorMessage = updateResult?.Errors?.FirstOrDefault() ?? "There was a problem editing the brokerage.";
+                _model.Address = JsonSerializer.Deserialize<Address>(JsonSerializer.Serialize(_backupModel.Address))!;
                 emailAddress = backupEmailAddress;
                 _model.Name = _backupModel.Name;
                 telephoneNumber = backupTelephoneNumber;

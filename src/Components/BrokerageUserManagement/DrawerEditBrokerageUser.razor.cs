@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Text.Json;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.Brokers.GetBrokerageUser.V1;
 using DorsaBex.Contracts.Features.Brokers.UpdateBrokerageUser.V1;
@@ -68,7 +69,7 @@ public partial class DrawerEditBrokerageUser
         var response = await _http.GetAsync(
             $"api/v1/BrokerageUserManagement/Get/{DomainId}");
 
-        var responseContent = await response.Content.ReadFromJsonAsync<ResultModel<GetBrokerageUserResponse>>();
+        var responseContent = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ResultModel<GetBrokerageUserResponse>>() : null;
 
         // On failure the drawer stays open with the placeholder model and the "loading" telephone
         // text.
@@ -145,7 +146,15 @@ public partial class DrawerEditBrokerageUser
             };
 
             var response = await _http.PostAsJsonAsync("api/v1/brokerageusermanagement/updatebrokerageuser", request);
-            var responseContent = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageUserResponse>>();
+            ResultModel<UpdateBrokerageUserResponse>? responseContent = null;
+            try
+            {
+                responseContent = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageUserResponse>>();
+            }
+            catch (JsonException)
+            {
+                // A body that is empty or not JSON leaves responseContent null.
+            }
 
             if (response.IsSuccessStatusCode && responseContent?.IsSuccess == true)
             {

@@ -140,7 +140,7 @@ public partial class RefuseTypes
     public async Task GetOptions()
     {
         var postRequest = await _http.GetAsync("api/v1/refuseproductmanagement/getrefusetypeoptions");
-        var response = await postRequest.Content.ReadFromJsonAsync<ResultModel<RefuseTypeOptionsModel>>();
+        var response = postRequest.IsSuccessStatusCode ? await postRequest.Content.ReadFromJsonAsync<ResultModel<RefuseTypeOptionsModel>>() : null;
         if (response is not null && response.IsSuccess) 
         {
             if (response.Data.Icons is not null)

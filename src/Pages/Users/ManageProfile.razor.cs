@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using System.Security.Claims;
+using System.Text.Json;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.UserManagement.V1.PatchName;
 using DorsaBex.Contracts.Shared;
@@ -253,10 +254,10 @@ public class ManageProfile : ComponentBase
         var url = $"api/v1/usermanagement/get/{_model.SystemUserKey}";
         var response = await _http.GetAsync(url);
 
-        var result = await response.Content.ReadFromJsonAsync<ResultModel<SystemUserListItemModel>>();
+        var result = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ResultModel<SystemUserListItemModel>>() : null;
 
-        // A null body or IsSuccess false both count as failure; on failure the fields keep their
-        // empty defaults.
+        // An error status, a null body or IsSuccess false all count as failure; on failure the
+        // fields keep their empty defaults.
         bool isSuccess = result is { IsSuccess: true };
 
         if (!isSuccess)
@@ -310,14 +311,22 @@ public class ManageProfile : ComponentBase
             {
                 // The error body is expected to be a ResultModel; both its Message and its Errors
                 // list feed the error alert, in that order.
-                var failure = await result.Content.ReadFromJsonAsync<ResultModel<string>>();
+                ResultModel<string>? failure = null;
+                try
+                {
+                    failure = await result.Content.ReadFromJsonAsync<ResultModel<string>>();
+                }
+                catch (JsonException)
+                {
+                    // A body that is empty or not JSON adds nothing to the alert.
+                }
                 _hasErrors = true;
-                if (!string.IsNullOrWhiteSpace(failure!.Message))
+                if (!string.IsNullOrWhiteSpace(failure?.Message))
                 {
                     _errors.Add(failure.Message);
                 }
 
-                if (failure.Errors is not null)
+                if (failure?.Errors is not null)
                 {
                     _errors.AddRange(failure.Errors.ToList());
                 }

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using System.Net.Http.Json;
 using System.Text.Json;
+using DorsaBex.UI.Helpers;
 
 namespace DorsaBex.UI.Components.BrokerageManagement;
 
@@ -210,15 +211,7 @@ public partial class DrawerEditBrokerage : ComponentBase
 
             HttpResponseMessage response = await _http.PatchAsJsonAsync($"api/v1/brokeragemanagement/updatebrokerage/{DomainId}", updateBrokerageRequest);
 
-            ResultModel<UpdateBrokerageResponse>? updateResult = null;
-            try
-            {
-                updateResult = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageResponse>>();
-            }
-            catch (JsonException)
-            {
-                // A body that is empty or not JSON leaves updateResult null.
-            }
+            ResultModel<UpdateBrokerageResponse>? updateResult = await response.Content.ReadFromJsonOrNullAsync<ResultModel<UpdateBrokerageResponse>>();
 
             // The HTTP status is checked before the result body's own success flag.
             if (response.IsSuccessStatusCode)

@@ -1,9 +1,9 @@
 using System.Runtime.CompilerServices;
-using System.Text.Json;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.Brokers.GetBrokerageUser.V1;
 using DorsaBex.Contracts.Features.Brokers.UpdateBrokerageUser.V1;
 using DorsaBex.UI.Components.BrokerageUserManagement.Models;
+using DorsaBex.UI.Helpers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
@@ -146,15 +146,7 @@ public partial class DrawerEditBrokerageUser
             };
 
             var response = await _http.PostAsJsonAsync("api/v1/brokerageusermanagement/updatebrokerageuser", request);
-            ResultModel<UpdateBrokerageUserResponse>? responseContent = null;
-            try
-            {
-                responseContent = await response.Content.ReadFromJsonAsync<ResultModel<UpdateBrokerageUserResponse>>();
-            }
-            catch (JsonException)
-            {
-                // A body that is empty or not JSON leaves responseContent null.
-            }
+            var responseContent = await response.Content.ReadFromJsonOrNullAsync<ResultModel<UpdateBrokerageUserResponse>>();
 
             if (response.IsSuccessStatusCode && responseContent?.IsSuccess == true)
             {

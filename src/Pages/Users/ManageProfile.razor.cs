@@ -1,6 +1,6 @@
 using System.Net.Http.Json;
 using System.Security.Claims;
-using System.Text.Json;
+using DorsaBex.UI.Helpers;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.UserManagement.V1.PatchName;
 using DorsaBex.Contracts.Shared;
@@ -310,16 +310,9 @@ public class ManageProfile : ComponentBase
             else
             {
                 // The error body is expected to be a ResultModel; both its Message and its Errors
-                // list feed the error alert, in that order.
-                ResultModel<string>? failure = null;
-                try
-                {
-                    failure = await result.Content.ReadFromJsonAsync<ResultModel<string>>();
-                }
-                catch (JsonException)
-                {
-                    // A body that is empty or not JSON adds nothing to the alert.
-                }
+                // list feed the error alert, in that order. A body that is empty or not JSON adds
+                // nothing.
+                var failure = await result.Content.ReadFromJsonOrNullAsync<ResultModel<string>>();
                 _hasErrors = true;
                 if (!string.IsNullOrWhiteSpace(failure?.Message))
                 {

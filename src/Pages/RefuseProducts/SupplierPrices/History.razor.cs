@@ -1,8 +1,10 @@
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.RefuseProductManagement.HistoryRateCards.V1;
+using DorsaBex.UI.Components;
 using DorsaBex.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
@@ -40,222 +42,203 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
         /// </summary>
         private bool _search;
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.OpenComponent<global::MudBlazor.MudBreadcrumbs>(1);
-            __builder.AddComponentParameter(2, "Items", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.List<MudBlazor.BreadcrumbItem>>(_breadcrumbs));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(3, "\r\n\r\n    ");
+            builder.OpenElement(0, "div");
+            builder.OpenComponent<MudBreadcrumbs>(1);
+            builder.AddComponentParameter(2, "Items", _breadcrumbs);
+            builder.CloseComponent();
             // Any exception thrown while rendering the table or its rows replaces the whole
             // content with GenericError, set as ErrorContent below.
-            __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Web.ErrorBoundary>(4);
-            __builder.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+            builder.OpenComponent<ErrorBoundary>(4);
+            builder.AddAttribute(5, "ChildContent", (RenderFragment)(content =>
             {
-                __builder2.OpenElement(6, "div");
-                __builder2.AddAttribute(7, "style", "display: flex; justify-content: space-between");
-                __builder2.AddAttribute(8, "class", "mb-4");
-                __builder2.OpenComponent<global::MudBlazor.MudButton>(9);
-                __builder2.AddComponentParameter(10, "Href", "/refuseproducts/supplierprices");
-                __builder2.AddComponentParameter(11, "id", "btnCurrent");
-                __builder2.AddComponentParameter(12, "StartIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M20 11H7.83l5.59-5.59L12 4l-8 8 8 8 1.41-1.41L7.83 13H20v-2z\"/>"));
-                __builder2.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                content.OpenElement(6, "div");
+                content.AddAttribute(7, "style", "display: flex; justify-content: space-between");
+                content.AddAttribute(8, "class", "mb-4");
+                content.OpenComponent<MudButton>(9);
+                content.AddComponentParameter(10, "Href", "/refuseproducts/supplierprices");
+                content.AddComponentParameter(11, "id", "btnCurrent");
+                content.AddComponentParameter(12, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M20 11H7.83l5.59-5.59L12 4l-8 8 8 8 1.41-1.41L7.83 13H20v-2z\"/>");
+                content.AddAttribute(13, "ChildContent", (RenderFragment)(button =>
                 {
-                    __builder3.AddContent(14, "Current Prices");
-                }
-                ));
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
-                __builder2.AddMarkupContent(15, "\r\n\r\n            ");
+                    button.AddContent(14, "Current Prices");
+                }));
+                content.CloseComponent();
+                content.CloseElement();
                 // The table loads its rows through ServerReload, which runs on every page, sort or
                 // page-size change. Search reloads go through _table instead.
-                global::__Blazor.DorsaBex.UI.Pages.RefuseProducts.SupplierPrices.History.TypeInference.CreateMudTable_0(__builder2, 16, 17, "tblSupplierPrices", 18, (state, _) => ServerReload(state), 19, true, 20, false, 21, true, 22, false, 23, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                content.OpenComponent<MudTable<HistoryRateCardListItem>>(16);
+                content.AddAttribute(17, "id", "tblSupplierPrices");
+                content.AddComponentParameter(18, "ServerData", new Func<TableState, CancellationToken, Task<TableData<HistoryRateCardListItem>>>((state, _) => ServerReload(state)));
+                content.AddComponentParameter(19, "Hover", true);
+                content.AddComponentParameter(20, "Dense", false);
+                content.AddComponentParameter(21, "Striped", true);
+                content.AddComponentParameter(22, "Bordered", false);
+                content.AddComponentParameter(23, "ToolBarContent", (RenderFragment)(toolbar =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudTextField<string>>(24);
-                    __builder3.AddComponentParameter(25, "id", "txtSearchPricesHistory");
-                    __builder3.AddComponentParameter(26, "Immediate", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(27, "Clearable", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    toolbar.OpenComponent<MudTextField<string>>(24);
+                    toolbar.AddComponentParameter(25, "id", "txtSearchPricesHistory");
+                    toolbar.AddComponentParameter(26, "Immediate", true);
+                    toolbar.AddComponentParameter(27, "Clearable", true);
                     // Each keystroke reaches OnSearch, because Immediate is true. That method
                     // decides whether to reload the table.
-                    __builder3.AddComponentParameter(28, "ValueChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<string>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, new System.Action<System.String>((s) => OnSearch(s)))));
-                    __builder3.AddComponentParameter(29, "Adornment", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Adornment>(global::MudBlazor.Adornment.Start));
-                    __builder3.AddComponentParameter(30, "AdornmentIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>"));
-                    __builder3.AddComponentParameter(31, "AdornmentColor", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Color>(global::MudBlazor.Color.Dark));
-                    __builder3.AddComponentParameter(32, "IconSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Size>(global::MudBlazor.Size.Medium));
-                    __builder3.AddComponentParameter(33, "Class", "mt-0");
+                    toolbar.AddComponentParameter(28, "ValueChanged", EventCallback.Factory.Create<string>(this, OnSearch));
+                    toolbar.AddComponentParameter(29, "Adornment", Adornment.Start);
+                    toolbar.AddComponentParameter(30, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                    toolbar.AddComponentParameter(31, "AdornmentColor", Color.Dark);
+                    toolbar.AddComponentParameter(32, "IconSize", Size.Medium);
+                    toolbar.AddComponentParameter(33, "Class", "mt-0");
                     // 120 is the limit on the text sent to the backend.
-                    __builder3.AddComponentParameter(34, "MaxLength", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(120));
-                    __builder3.AddComponentParameter(35, "AutoGrow", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(36, "MaxLines", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(2));
-                    __builder3.AddComponentParameter(37, "Placeholder", "Search");
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(38, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudSpacer>(39);
-                    __builder3.CloseComponent();
-                }
-                ), 40, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                    toolbar.AddComponentParameter(34, "MaxLength", 120);
+                    toolbar.AddComponentParameter(35, "AutoGrow", true);
+                    toolbar.AddComponentParameter(36, "MaxLines", 2);
+                    toolbar.AddComponentParameter(37, "Placeholder", "Search");
+                    toolbar.CloseComponent();
+                    toolbar.OpenComponent<MudSpacer>(39);
+                    toolbar.CloseComponent();
+                }));
+                content.AddComponentParameter(40, "HeaderContent", (RenderFragment)(header =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudTh>(41);
-                    __builder3.AddComponentParameter(42, "id", "tblHeaderSupplierName");
-                    __builder3.AddComponentParameter(43, "Class", "efth");
-                    __builder3.AddAttribute(44, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    header.OpenComponent<MudTh>(41);
+                    header.AddComponentParameter(42, "id", "tblHeaderSupplierName");
+                    header.AddComponentParameter(43, "Class", "efth");
+                    header.AddAttribute(44, "ChildContent", (RenderFragment)(th =>
                     {
-                        __builder4.OpenComponent<global::MudBlazor.MudTableSortLabel<HistoryRateCardListItem>>(45);
-                        __builder4.AddComponentParameter(46, "id", "tblHeaderSupplierNameSort");
+                        th.OpenComponent<MudTableSortLabel<HistoryRateCardListItem>>(45);
+                        th.AddComponentParameter(46, "id", "tblHeaderSupplierNameSort");
                         // This label goes to the backend as the OrderBy field name. It has to
                         // match a name the backend can sort on, not the property shown in the
                         // cell.
-                        __builder4.AddComponentParameter(47, "SortLabel", "Supplier.Name");
-                        __builder4.AddComponentParameter(48, "InitialDirection", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.SortDirection>(global::MudBlazor.SortDirection.Ascending));
-                        __builder4.AddComponentParameter(49, "Class", "efsortlabel");
-                        __builder4.AddAttribute(50, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        th.AddComponentParameter(47, "SortLabel", "Supplier.Name");
+                        th.AddComponentParameter(48, "InitialDirection", SortDirection.Ascending);
+                        th.AddComponentParameter(49, "Class", "efsortlabel");
+                        th.AddAttribute(50, "ChildContent", (RenderFragment)(label =>
                         {
-                            __builder5.AddContent(51, "Supplier Name");
-                        }
-                        ));
-                        __builder4.CloseComponent();
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(52, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTh>(53);
-                    __builder3.AddComponentParameter(54, "id", "tblHeaderSupplierRateCard");
-                    __builder3.AddComponentParameter(55, "Class", "efth");
-                    __builder3.AddAttribute(56, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                            label.AddContent(51, "Supplier Name");
+                        }));
+                        th.CloseComponent();
+                    }));
+                    header.CloseComponent();
+                    header.OpenComponent<MudTh>(53);
+                    header.AddComponentParameter(54, "id", "tblHeaderSupplierRateCard");
+                    header.AddComponentParameter(55, "Class", "efth");
+                    header.AddAttribute(56, "ChildContent", (RenderFragment)(th =>
                     {
-                        __builder4.AddContent(57, "Rate Card");
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(58, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTh>(59);
-                    __builder3.AddComponentParameter(60, "id", "tblHeaderLastUpdated");
-                    __builder3.AddComponentParameter(61, "Class", "efth");
-                    __builder3.AddAttribute(62, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        th.AddContent(57, "Rate Card");
+                    }));
+                    header.CloseComponent();
+                    header.OpenComponent<MudTh>(59);
+                    header.AddComponentParameter(60, "id", "tblHeaderLastUpdated");
+                    header.AddComponentParameter(61, "Class", "efth");
+                    header.AddAttribute(62, "ChildContent", (RenderFragment)(th =>
                     {
-                        __builder4.AddContent(63, "Last Updated");
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(64, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTh>(65);
-                    __builder3.AddComponentParameter(66, "id", "tblHeaderUser");
-                    __builder3.AddComponentParameter(67, "Class", "efth");
-                    __builder3.AddAttribute(68, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        th.AddContent(63, "Last Updated");
+                    }));
+                    header.CloseComponent();
+                    header.OpenComponent<MudTh>(65);
+                    header.AddComponentParameter(66, "id", "tblHeaderUser");
+                    header.AddComponentParameter(67, "Class", "efth");
+                    header.AddAttribute(68, "ChildContent", (RenderFragment)(th =>
                     {
-                        __builder4.AddContent(69, "User");
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(70, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTh>(71);
-                    __builder3.AddComponentParameter(72, "id", "tblHeaderActions");
-                    __builder3.AddComponentParameter(73, "Class", "efth");
-                    __builder3.CloseComponent();
-                }
-                ), 74, (Microsoft.AspNetCore.Components.RenderFragment<DorsaBex.Contracts.Features.RefuseProductManagement.HistoryRateCards.V1.HistoryRateCardListItem>)((context) => (__builder3) =>
+                        th.AddContent(69, "User");
+                    }));
+                    header.CloseComponent();
+                    header.OpenComponent<MudTh>(71);
+                    header.AddComponentParameter(72, "id", "tblHeaderActions");
+                    header.AddComponentParameter(73, "Class", "efth");
+                    header.CloseComponent();
+                }));
+                content.AddComponentParameter(74, "RowTemplate", (RenderFragment<HistoryRateCardListItem>)(context => row =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudTd>(75);
+                    row.OpenComponent<MudTd>(75);
                     // Every cell carries the rate card id and a per-column name as data
                     // attributes, so a single cell can be picked out by column and row.
-                    __builder3.AddComponentParameter(76, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "supplier-name")));
-                    __builder3.AddComponentParameter(77, "DataLabel", "Supplier Name");
-                    __builder3.AddAttribute(78, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    row.AddComponentParameter(76, "UserAttributes", GetSupplierRowAttributes(context, "supplier-name"));
+                    row.AddComponentParameter(77, "DataLabel", "Supplier Name");
+                    row.AddAttribute(78, "ChildContent", (RenderFragment)(cell =>
                     {
-                        __builder4.AddContent(79, context.SupplierName);
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(80, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTd>(81);
-                    __builder3.AddComponentParameter(82, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "rate-card")));
-                    __builder3.AddComponentParameter(83, "DataLabel", "Rate Card");
-                    __builder3.AddAttribute(84, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        cell.AddContent(79, context.SupplierName);
+                    }));
+                    row.CloseComponent();
+                    row.OpenComponent<MudTd>(81);
+                    row.AddComponentParameter(82, "UserAttributes", GetSupplierRowAttributes(context, "rate-card"));
+                    row.AddComponentParameter(83, "DataLabel", "Rate Card");
+                    row.AddAttribute(84, "ChildContent", (RenderFragment)(cell =>
                     {
-                        __builder4.AddContent(85, context.SubmittedRateCardFileName);
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(86, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTd>(87);
-                    __builder3.AddComponentParameter(88, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "last-updated")));
-                    __builder3.AddComponentParameter(89, "DataLabel", "Last Updated");
-                    __builder3.AddAttribute(90, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        cell.AddContent(85, context.SubmittedRateCardFileName);
+                    }));
+                    row.CloseComponent();
+                    row.OpenComponent<MudTd>(87);
+                    row.AddComponentParameter(88, "UserAttributes", GetSupplierRowAttributes(context, "last-updated"));
+                    row.AddComponentParameter(89, "DataLabel", "Last Updated");
+                    row.AddAttribute(90, "ChildContent", (RenderFragment)(cell =>
                     {
-                        __builder4.AddContent(91, context.ModifiedOn);
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(92, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTd>(93);
-                    __builder3.AddComponentParameter(94, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "user")));
-                    __builder3.AddComponentParameter(95, "DataLabel", "User");
-                    __builder3.AddAttribute(96, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        cell.AddContent(91, context.ModifiedOn);
+                    }));
+                    row.CloseComponent();
+                    row.OpenComponent<MudTd>(93);
+                    row.AddComponentParameter(94, "UserAttributes", GetSupplierRowAttributes(context, "user"));
+                    row.AddComponentParameter(95, "DataLabel", "User");
+                    row.AddAttribute(96, "ChildContent", (RenderFragment)(cell =>
                     {
-                        __builder4.AddContent(97, context.ModifiedByName);
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(98, "\r\n                    ");
-                    __builder3.OpenComponent<global::MudBlazor.MudTd>(99);
-                    __builder3.AddComponentParameter(100, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "actions")));
-                    __builder3.AddComponentParameter(101, "DataLabel", "Actions");
-                    __builder3.AddAttribute(102, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                        cell.AddContent(97, context.ModifiedByName);
+                    }));
+                    row.CloseComponent();
+                    row.OpenComponent<MudTd>(99);
+                    row.AddComponentParameter(100, "UserAttributes", GetSupplierRowAttributes(context, "actions"));
+                    row.AddComponentParameter(101, "DataLabel", "Actions");
+                    row.AddAttribute(102, "ChildContent", (RenderFragment)(cell =>
                     {
-                        __builder4.OpenComponent<global::MudBlazor.MudTooltip>(103);
-                        __builder4.AddComponentParameter(104, "Text", "Download");
-                        __builder4.AddAttribute(105, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        cell.OpenComponent<MudTooltip>(103);
+                        cell.AddComponentParameter(104, "Text", "Download");
+                        cell.AddAttribute(105, "ChildContent", (RenderFragment)(tooltip =>
                         {
-                            __builder5.OpenComponent<global::MudBlazor.MudIconButton>(106);
-                            __builder5.AddComponentParameter(107, "UserAttributes", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Collections.Generic.Dictionary<string, object>>(GetSupplierRowAttributes(context, "download-button")));
-                            __builder5.AddComponentParameter(108, "Icon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M5,20h14v-2H5V20z M19,9h-4V3H9v6H5l7,7L19,9z\"/></g>"));
+                            tooltip.OpenComponent<MudIconButton>(106);
+                            tooltip.AddComponentParameter(107, "UserAttributes", GetSupplierRowAttributes(context, "download-button"));
+                            tooltip.AddComponentParameter(108, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M5,20h14v-2H5V20z M19,9h-4V3H9v6H5l7,7L19,9z\"/></g>");
                             // The click captures the row's item, so the download uses that row's
                             // id and file name.
-                            __builder5.AddComponentParameter(109, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(() => DownloadRateCard(context)))));
-                            __builder5.CloseComponent();
-                        }
-                        ));
-                        __builder4.CloseComponent();
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                }
-                ), 110, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                            tooltip.AddComponentParameter(109, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadRateCard(context)));
+                            tooltip.CloseComponent();
+                        }));
+                        cell.CloseComponent();
+                    }));
+                    row.CloseComponent();
+                }));
+                content.AddComponentParameter(110, "NoRecordsContent", (RenderFragment)(empty =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudText>(111);
-                    __builder3.AddAttribute(112, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    empty.OpenComponent<MudText>(111);
+                    empty.AddAttribute(112, "ChildContent", (RenderFragment)(text =>
                     {
-                        __builder4.AddContent(113, "No matching records found");
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                }
-                ), 114, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                        text.AddContent(113, "No matching records found");
+                    }));
+                    empty.CloseComponent();
+                }));
+                content.AddComponentParameter(114, "LoadingContent", (RenderFragment)(loading =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudText>(115);
-                    __builder3.AddAttribute(116, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    loading.OpenComponent<MudText>(115);
+                    loading.AddAttribute(116, "ChildContent", (RenderFragment)(text =>
                     {
-                        __builder4.AddContent(117, "Loading...");
-                    }
-                    ));
-                    __builder3.CloseComponent();
-                }
-                ), 118, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                        text.AddContent(117, "Loading...");
+                    }));
+                    loading.CloseComponent();
+                }));
+                content.AddComponentParameter(118, "PagerContent", (RenderFragment)(pager =>
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudTablePager>(119);
-                    __builder3.CloseComponent();
-                }
-                ), 120, (System.Action<global::MudBlazor.MudTable<HistoryRateCardListItem>>)((__value) => _table = __value));
-            }
-            ));
-            __builder.AddAttribute(121, "ErrorContent", (Microsoft.AspNetCore.Components.RenderFragment<System.Exception>)((context) => (__builder2) =>
+                    pager.OpenComponent<MudTablePager>(119);
+                    pager.CloseComponent();
+                }));
+                content.AddComponentReferenceCapture(120, reference => _table = (MudTable<HistoryRateCardListItem>)reference);
+                content.CloseComponent();
+            }));
+            builder.AddAttribute(121, "ErrorContent", (RenderFragment<Exception>)(_ => error =>
             {
-                __builder2.OpenComponent<global::DorsaBex.UI.Components.GenericError>(122);
-                __builder2.CloseComponent();
-            }
-            ));
-            __builder.CloseComponent();
-            __builder.CloseElement();
+                error.OpenComponent<GenericError>(122);
+                error.CloseComponent();
+            }));
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         [Inject] private IJSRuntime JSRuntime { get; set; }
@@ -286,18 +269,16 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
             // Uses the named "AdminPortalBFF" client. The relative paths below depend on that
             // client's base address.
             using var httpClient = HttpClientFactory.CreateClient("AdminPortalBFF");
-            
-            var tableState = state;
 
             // The table counts pages from zero and the backend counts from one. Page 0 gives
             // offset 1 and page 2 gives offset 3. A negative page also maps to 1.
-            int offset = tableState.Page > 0 ? (1 + tableState.Page) : 1; // Add one page as BE is 1 based and tableState.Page is zero based i.e on initial page 0 thus + 1
+            int offset = state.Page > 0 ? (1 + state.Page) : 1; // Add one page as BE is 1 based and state.Page is zero based i.e on initial page 0 thus + 1
             // Falls back to 10 rows when the table reports no page size.
-            int pageSize = tableState.PageSize > 0 ? tableState.PageSize : 10;
+            int pageSize = state.PageSize > 0 ? state.PageSize : 10;
             // With no sort chosen, an empty label is sent, and "Id" is passed to OrderByModel as
             // the fallback column.
-            string sortLabel = tableState.SortLabel ?? string.Empty;
-            var direction = (Calrobex.Data.Repositories.Models.Direction)tableState.SortDirection;
+            string sortLabel = state.SortLabel ?? string.Empty;
+            var direction = (Calrobex.Data.Repositories.Models.Direction)state.SortDirection;
 
             var queryObject = new HistoryRateCardsRequest
             {
@@ -371,8 +352,8 @@ namespace DorsaBex.UI.Pages.RefuseProducts.SupplierPrices
 
                 // The id is put into the query without URL encoding. It is interpolated from
                 // RateCardDomainId as it stands.
-                var oResponse = await httpClient.GetAsync($"api/v1/refuseproductmanagement/downloadratecard/?ratecarddomainid={context.RateCardDomainId}");
-                var data = await oResponse.Content.ReadFromJsonAsync<ResultModel<string>>();
+                var response = await httpClient.GetAsync($"api/v1/refuseproductmanagement/downloadratecard/?ratecarddomainid={context.RateCardDomainId}");
+                var data = await response.Content.ReadFromJsonAsync<ResultModel<string>>();
 
                 // On success, Data is taken to be the URL the browser will download from.
                 if (data.IsSuccess)

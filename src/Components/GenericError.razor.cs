@@ -5,7 +5,6 @@ using MudBlazor;
 
 namespace DorsaBex.UI.Components;
 
-#pragma warning disable CS1591
 /// <summary>
 /// Limits this component to signed-in users.
 /// </summary>
@@ -16,29 +15,29 @@ public class GenericError : ComponentBase
     /// Sequence numbers are fixed literals so the renderer's diff can match frames between renders;
     /// keep them constant and increasing rather than computed.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<MudAlert>(0);
-        __builder.AddComponentParameter(1, "id", "error");
-        __builder.AddComponentParameter(2, "Severity", (object)global::MudBlazor.Severity.Error);
-        __builder.AddAttribute(
+        builder.OpenComponent<MudAlert>(0);
+        builder.AddComponentParameter(1, "id", "error");
+        builder.AddComponentParameter(2, "Severity", Severity.Error);
+        builder.AddAttribute(
             3,
             "ChildContent",
             (RenderFragment)(
-                __builder2 =>
+                alert =>
                 {
-                    __builder2.OpenComponent<MudText>(4);
-                    __builder2.AddComponentParameter(5, "Typo", (object)global::MudBlazor.Typo.body1);
-                    __builder2.AddAttribute(
+                    alert.OpenComponent<MudText>(4);
+                    alert.AddComponentParameter(5, "Typo", Typo.body1);
+                    alert.AddAttribute(
                         6,
                         "ChildContent",
                         (RenderFragment)(
-                            __builder3 =>
+                            text =>
                             {
-                                __builder3.AddContent(7, "An error has occured, ");
+                                text.AddContent(7, "An error has occured, ");
                                 // AddMarkupContent inserts this string as raw HTML, unlike
                                 // AddContent, which encodes its text.
-                                __builder3.AddMarkupContent(
+                                text.AddMarkupContent(
                                     8,
                                     "<a style=\"color: var(--mud-palette-error);\" href=\"javascript:window.location.reload();\">reload</a>"
                                 );
@@ -48,11 +47,11 @@ public class GenericError : ComponentBase
 
                     // Each OpenComponent needs a matching CloseComponent at the same level, or the
                     // render tree is malformed.
-                    __builder2.CloseComponent();
+                    alert.CloseComponent();
                 }
             )
         );
 
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

@@ -204,7 +204,7 @@ public class Current : ComponentBase
             row.OpenComponent<MudTd>(116);
             row.AddAttribute(117, "UserAttributes", GetSupplierRowAttributes(context, "last-updated"));
             row.AddAttribute(118, "DataLabel", "ModifiedOn");
-            row.AddAttribute(119, "ChildContent", (RenderFragment)(cell => cell.AddContent(120, (object)context.ModifiedOn)));
+            row.AddAttribute(119, "ChildContent", (RenderFragment)(cell => cell.AddContent(120, context.ModifiedOn)));
             row.CloseComponent();
 
             row.OpenComponent<MudTd>(122);
@@ -317,8 +317,8 @@ public class Current : ComponentBase
         using var client = HttpClientFactory.CreateClient("AdminPortalBFF");
 
         // calculate pagination values
-        var currentPage = state.Page > 0 ? 1 + (int)state.Page : 1;
-        var pageSize = state.PageSize > 0 ? (int)state.PageSize : 10;
+        var currentPage = state.Page > 0 ? 1 + state.Page : 1;
+        var pageSize = state.PageSize > 0 ? state.PageSize : 10;
 
         // create the request with the pagination, sort and search filters
         var sortLabel = state.SortLabel ?? "";
@@ -342,12 +342,12 @@ public class Current : ComponentBase
         var url =
             ConvertToUrlWithParams("api/v1/refuseproductmanagement/currentratecards",
                 request);
-        var postResponse = await client.GetAsync(url);
+        var response = await client.GetAsync(url);
 
-        var result = await postResponse.Content.ReadFromJsonAsync<CurrentRateCardsResponse>();
+        var result = await response.Content.ReadFromJsonAsync<CurrentRateCardsResponse>();
 
         _totalItems = result.Data.TotalMatches;
-        _pagedData = result?.Data.ReturnedItems ?? new List<CurrentRateCardListItem>(); ;
+        _pagedData = result?.Data.ReturnedItems ?? new List<CurrentRateCardListItem>();
         return new TableData<CurrentRateCardListItem> { TotalItems = _totalItems, Items = _pagedData };
     }
 
@@ -385,7 +385,7 @@ public class Current : ComponentBase
 
     private void OnSearch(string searchString)
     {
-        const int minSearchCharitons = 2;
+        const int minSearchLength = 2;
 
         // Because of Immediate, this runs on every keystroke. Trimming first means surrounding
         // spaces never count towards the minimum length.
@@ -393,7 +393,7 @@ public class Current : ComponentBase
 
         // Only terms longer than two characters start a search. "ab" does not search, but "abc"
         // does.
-        if (searchString.Length > minSearchCharitons
+        if (searchString.Length > minSearchLength
             && !string.IsNullOrWhiteSpace(searchString))
         {
             // searching happens in supplier name, submitted ratecard name
@@ -404,9 +404,9 @@ public class Current : ComponentBase
 
         // A previous search is dropped once the box is cleared or trimmed to two characters or
         // fewer.
-        if (_searchString.Length > minSearchCharitons)
+        if (_searchString.Length > minSearchLength)
         {
-            if (searchString.Length <= minSearchCharitons)
+            if (searchString.Length <= minSearchLength)
             {
                 _search = false;
                 _searchString = string.Empty;
@@ -418,7 +418,7 @@ public class Current : ComponentBase
     {
         // status is true only for exactly "Active". It decides both the wording and the colour:
         // Error for deactivate, Success for activate.
-        var status = context.RateCardStatus == "Active" ? true : false;
+        var status = context.RateCardStatus == "Active";
 
         var action = status ? "deactivate" : "activate";
 
@@ -456,7 +456,7 @@ public class Current : ComponentBase
             // The requested state is the opposite of the row's current status, and any status
             // other than "Active" counts as inactive. _model is shared across toggles, so all
             // three fields are overwritten on each call.
-            _model.Active = (context.RateCardStatus != "Active") ? true : false;
+            _model.Active = context.RateCardStatus != "Active";
 
             var patchResponse = await client.PatchAsJsonAsync($"api/v1/refuseproductmanagement/toggleratecardstatus/{context.RateCardDomainId}", _model);
 
@@ -484,11 +484,11 @@ public class Current : ComponentBase
         try
         {
             using var client = HttpClientFactory.CreateClient("AdminPortalBFF");
-            var postResponse = await client.GetAsync($"api/v1/refuseproductmanagement/downloadratecard/?ratecarddomainid={context.RateCardDomainId}");
+            var response = await client.GetAsync($"api/v1/refuseproductmanagement/downloadratecard/?ratecarddomainid={context.RateCardDomainId}");
 
             // The body is read as a ResultModel whatever the HTTP status, so error details come
             // from its Errors list.
-            var result = await postResponse.Content.ReadFromJsonAsync<ResultModel<string>>();
+            var result = await response.Content.ReadFromJsonAsync<ResultModel<string>>();
 
             if (result.IsSuccess)
             {

@@ -431,12 +431,11 @@ namespace DorsaBex.UI.Pages.Brokerage.BrokerageUsers
                     // A page size of zero or less falls back to 10 rows so the request never asks
                     // for an empty page.
                     int pageSize = state.PageSize > 0 ? state.PageSize : 10;
-                    var sortDirection = state.SortDirection;
 
                     var searchModel = new GetAllBrokerageUsersRequest()
                     {
                         Pagination = new PaginationModel(page, pageSize),
-                        OrderBy = new OrderByModel(state.SortLabel ?? "", (Calrobex.Data.Repositories.Models.Direction)sortDirection, "Id"),
+                        OrderBy = new OrderByModel(state.SortLabel ?? "", (Calrobex.Data.Repositories.Models.Direction)state.SortDirection, "Id"),
                         BrokerageDomainIdMatches = DomainId,
                         OrSearch = _search,
                         NameContains = _searchString,

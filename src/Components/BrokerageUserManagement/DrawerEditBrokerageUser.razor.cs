@@ -99,8 +99,8 @@ public partial class DrawerEditBrokerageUser
         {
             BrokerageUserDomainId = DomainId
         };
-        var response_has_other_contacts = await _http.PostAsJsonAsync("api/v1/BrokerageUserManagement/HasOtherKeyContacts", request);
-        var hasOtherContacts = await response_has_other_contacts.Content.ReadFromJsonAsync<ResultModel<bool>>();
+        var hasOtherContactsResponse = await _http.PostAsJsonAsync("api/v1/BrokerageUserManagement/HasOtherKeyContacts", request);
+        var hasOtherContacts = await hasOtherContactsResponse.Content.ReadFromJsonAsync<ResultModel<bool>>();
 
         // A null or failed lookup counts the same as "no other key contacts", so the checkbox is
         // forced on and locked. Otherwise a lock from an earlier opening is lifted.

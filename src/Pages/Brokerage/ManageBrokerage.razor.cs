@@ -146,7 +146,7 @@ public partial class ManageBrokerage
     {
         // A null IsActive is treated as active here, in the row styling and in the markup. Only an
         // explicit false counts as deactivated.
-        string response = brokerage.IsActive == false ? "Enable" : "Deactivate";
+        string action = brokerage.IsActive == false ? "Enable" : "Deactivate";
         string warningText = brokerage.IsActive == false
             ? ""
             : "They will no longer be able to access their account. This will also deactivate all linked brokers.";
@@ -156,23 +156,23 @@ public partial class ManageBrokerage
             {
                 "OnConfirm", async () =>
                 {
-                    await ProcessToggleUserActiveStatus(brokerage);
+                    await ProcessToggleBrokerageActiveStatus(brokerage);
                 }
             },
-            { "ContentText", $"Are you sure you want to {response} {brokerage.Name}?" },
+            { "ContentText", $"Are you sure you want to {action} {brokerage.Name}?" },
             { "DetailsText", warningText },
-            { "ConfirmText", char.ToUpper(response[0]) + response[1..] },
+            { "ConfirmText", char.ToUpper(action[0]) + action[1..] },
             { "CancelText", "Cancel" },
-            { "CancelButtonId", $"btnCancel{response}-{brokerage.DomainId}" },
-            { "ConfirmButtonId", $"btnConfirm{response}-{brokerage.DomainId}" },
+            { "CancelButtonId", $"btnCancel{action}-{brokerage.DomainId}" },
+            { "ConfirmButtonId", $"btnConfirm{action}-{brokerage.DomainId}" },
             { "Color", brokerage.IsActive == false ? Color.Success : Color.Error }
         };
 
         await DialogService.ShowAsync<EFConfirmationDialog>(
-            $"{char.ToUpper(response[0]) + response[1..]} brokerage", parameters);
+            $"{char.ToUpper(action[0]) + action[1..]} brokerage", parameters);
     }
 
-    private async Task ProcessToggleUserActiveStatus(GetAllBrokeragesResponse brokerage)
+    private async Task ProcessToggleBrokerageActiveStatus(GetAllBrokeragesResponse brokerage)
     {
         try
         {
@@ -183,19 +183,19 @@ public partial class ManageBrokerage
                 IsActive = brokerage.IsActive == false
             };
 
-            var rtn = await client.PatchAsJsonAsync(
+            var response = await client.PatchAsJsonAsync(
                 $"api/v1/BrokerageManagement/SetIsActiveBrokerage",
                 brokerageStatusRequest);
 
-            if (rtn.IsSuccessStatusCode)
+            if (response.IsSuccessStatusCode)
             {
                 // This still reads the state from before the call, so false means the brokerage
                 // has just been enabled.
-                string response = brokerage.IsActive == false
+                string message = brokerage.IsActive == false
                     ? brokerage.Name + " has been enabled"
                     : brokerage.Name + " and all linked brokers have been deactivated.";
 
-                SnackbarService.Add($"{response}", Severity.Success);
+                SnackbarService.Add(message, Severity.Success);
                 // The reload pulls the new state from the server so the row's styling and buttons
                 // switch over. On failure the row keeps its old state.
                 await _table.ReloadServerData();

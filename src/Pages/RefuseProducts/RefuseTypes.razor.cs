@@ -77,18 +77,18 @@ public partial class RefuseTypes
 
         try
         {
-            var request = await _http.PostAsJsonAsync("api/v1/refuseproductmanagement/indexrefusetypes", postObject);
+            var response = await _http.PostAsJsonAsync("api/v1/refuseproductmanagement/indexrefusetypes", postObject);
 
-            var response = await request.Content.ReadFromJsonAsync<IndexRefuseTypesResponse>();
-            if (response is null || !response.IsSuccess)
+            var result = await response.Content.ReadFromJsonAsync<IndexRefuseTypesResponse>();
+            if (result is null || !result.IsSuccess)
             {
                 // A null or unsuccessful response is sent to the catch block, so it gets the same
                 // empty table and error message as a failed request.
                 throw new Exception();
             }
 
-            _totalItems = response.Data.TotalMatches;
-            _pagedData = response.Data.ReturnedItems;
+            _totalItems = result.Data.TotalMatches;
+            _pagedData = result.Data.ReturnedItems;
         }
         catch
         {
@@ -139,17 +139,17 @@ public partial class RefuseTypes
     }
     public async Task GetOptions()
     {
-        var postRequest = await _http.GetAsync("api/v1/refuseproductmanagement/getrefusetypeoptions");
-        var response = postRequest.IsSuccessStatusCode ? await postRequest.Content.ReadFromJsonAsync<ResultModel<RefuseTypeOptionsModel>>() : null;
-        if (response is not null && response.IsSuccess) 
+        var response = await _http.GetAsync("api/v1/refuseproductmanagement/getrefusetypeoptions");
+        var result = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ResultModel<RefuseTypeOptionsModel>>() : null;
+        if (result is not null && result.IsSuccess) 
         {
-            if (response.Data.Icons is not null)
+            if (result.Data.Icons is not null)
             {
-                icons = response.Data.Icons;
+                icons = result.Data.Icons;
             }
-            if (response.Data.Codes is not null)
+            if (result.Data.Codes is not null)
             {
-                productCodes = response.Data.Codes;
+                productCodes = result.Data.Codes;
             }
         }
         else

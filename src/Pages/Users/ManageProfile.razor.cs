@@ -294,8 +294,8 @@ public class ManageProfile : ComponentBase
         // limit keep the page in edit mode.
         if (_form.IsValid)
         {
-            var result = await _http.PatchAsJsonAsync("api/v1/usermanagement/patchname", _model);
-            if (result.IsSuccessStatusCode)
+            var response = await _http.PatchAsJsonAsync("api/v1/usermanagement/patchname", _model);
+            if (response.IsSuccessStatusCode)
             {
                 _success = true;
                 // Once set this stays true for the life of the page, keeping the log out and in
@@ -312,7 +312,7 @@ public class ManageProfile : ComponentBase
                 // The error body is expected to be a ResultModel; both its Message and its Errors
                 // list feed the error alert, in that order. A body that is empty or not JSON adds
                 // nothing.
-                var failure = await result.Content.ReadFromJsonOrNullAsync<ResultModel<string>>();
+                var failure = await response.Content.ReadFromJsonOrNullAsync<ResultModel<string>>();
                 _hasErrors = true;
                 if (!string.IsNullOrWhiteSpace(failure?.Message))
                 {

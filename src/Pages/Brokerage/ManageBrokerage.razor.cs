@@ -1,4 +1,3 @@
-using System.Net;
 using DorsaBex.Contracts.Features.Brokerage.DeactivateBrokerage.V1;
 using DorsaBex.Contracts.Features.Brokerage.GetAllBrokerages.V1;
 using Calrobex.UI.Components.Components.EFConfirmationDialog;

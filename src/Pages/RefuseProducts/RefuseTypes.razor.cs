@@ -1,4 +1,3 @@
-using System.Net;
 using DorsaBex.Contracts.Common;
 using DorsaBex.Contracts.Features.RefuseProductManagement.GetRefuseTypeOptions.V1;
 using DorsaBex.Contracts.Features.RefuseProductManagement.IndexRefuseTypes.V1;

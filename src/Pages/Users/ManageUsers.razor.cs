@@ -9,7 +9,6 @@ using DorsaBex.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using System.Net;
 using System.Net.Http.Json;
 
 namespace DorsaBex.UI.Pages.Users

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using MudBlazor;
-using System.Net;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
